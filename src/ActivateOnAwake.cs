@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ActivateOnAwake : MonoBehaviour
+  {
+  public GameObject objectToActivate;
+  
+  private void Awake ()
+    {
+    objectToActivate.SetActive (true);
+    }
+  }

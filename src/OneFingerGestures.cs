@@ -1,0 +1,57 @@
+using UnityEngine;
+
+public class OneFingerGestures : MonoBehaviour
+{
+	private Vector2 initialPosition = Vector2.zero;
+	private Vector2 fingerOne0 = Vector2.zero;
+    private RectTransform rt;
+    private Vector2 originalCenterInCanvas0;
+
+    void Start(){
+		rt = GetComponent<RectTransform>();
+	}
+
+	void LateUpdate ()
+	{
+        // Two-finger input is left alone; no drag happens that frame.
+        if (Input.touchCount == 2)
+            return;
+
+        // don't allow clicks to propagate
+        if (InputAbsorber.inputAbsorbed) {
+			// Runs in LateUpdate, after the absorbers' Update, so a press on an absorber blocks
+			// this frame's drag.
+			InputAbsorber.inputAbsorbed = false;
+			return;
+		}
+
+        // center the object on the finger
+        // only maintain the original offset, don't alter the zoom
+        if (initialPosition == Vector2.zero)
+            initialPosition = rt.localPosition;
+
+        if (EventUtil.mouseDown())
+        {
+            if (fingerOne0 == Vector2.zero) { // just tapped
+                fingerOne0 = Input.mousePosition;
+                Vector2 canvasTap = fingerOne0;
+                originalCenterInCanvas0 = RectUtil.NormalizedPositionInRect(rt, canvasTap);
+            }
+            Vector2 tap1 = Input.mousePosition;
+            Vector2 c1 = RectUtil.NormalizedPositionInRectToGlobalLocation(rt, originalCenterInCanvas0);
+            // Moves the rect so the point first tapped, e.g. 30% across, stays under the finger.
+            rt.position -= (Vector3)(c1 - tap1);
+        } else {
+            // reset
+            if (fingerOne0 != Vector2.zero) { 
+                fingerOne0 = Vector2.zero;
+            }
+        }
+        InputAbsorber.inputAbsorbed = false;
+    }
+
+    public void Reset(){
+		rt.localPosition = initialPosition;
+		fingerOne0 = Vector2.zero;
+	}
+}
