@@ -35,7 +35,7 @@ public class OneFingerGestures : MonoBehaviour
             if (fingerOne0 == Vector2.zero) { // just tapped
                 fingerOne0 = Input.mousePosition;
                 Vector2 canvasTap = fingerOne0;
-                originalCenterInCanvas0 = RectUtil.NormalizedPositionInRect(rt, canvasTap);
+                originalCenterInCanvas0 = RectUtil.NormalizedPositionInRect(rt, canvasTap, false);
             }
             Vector2 tap1 = Input.mousePosition;
             Vector2 c1 = RectUtil.NormalizedPositionInRectToGlobalLocation(rt, originalCenterInCanvas0);

@@ -1,0 +1,4 @@
+/// <summary>
+/// Receives a text reply (NetworkRequest.postResponse) on the main thread.
+/// </summary>
+public delegate void PostCallback(string response);
