@@ -197,7 +197,7 @@ public class Util {
 	}
 
 	public static int NowInSeconds() {
-		return (int)((DateTime.Now.Ticks/10000)/1000-61620241765L);
+		return (int)((DateTime.Now.Ticks/10000)/1000-63745056000L);
 	}
 
 	/// <summary>
