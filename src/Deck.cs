@@ -159,8 +159,8 @@ public class Deck
     */
     public int removeRandomCard()
     {
-        int card = possibleCards[0];
-        possibleCards.RemoveAt(0);
+        int card;
+        do { card = possibleCards[0]; possibleCards.RemoveAt(0); } while (removedCards.ContainsKey(card));
         if (removedCards.ContainsKey(card) == false)
             removedCards.Add(card, 1);
         return card;
