@@ -604,7 +604,7 @@ public class Game : MonoBehaviour {
 
 				this.invest(playerIndex, callLevel - this.investmentInStage[playerIndex], "CALL");
 				
-				this.amountCalled[playerIndex] += (callLevel - this.investmentInStage[playerIndex]);
+				this.amountCalled[playerIndex] += diffBetweenCallLevelAndInStage;
 				
 				if(!this.nextPlayerIsHero()) {
 					dummyAnimator.AddDelay(Game.TURN_DELAY);
@@ -1619,7 +1619,7 @@ public class Game : MonoBehaviour {
 							Pair<double,double> o = Statistics.determineOdds(new int[]{
 								Deck.encodeCard("Ts"),Deck.encodeCard("Td")
 							}, publicCards, 1);
-							if(o.x < o.x && signals[0] <= 0) {
+							if(o.x <= inputs[0] && signals[0] <= 0) {
 								Util.Log("FORCING PRE-FLOP CALL WITH TENS+");
 								signals[0] = 1;
 							}

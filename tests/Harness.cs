@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using EngineStandIn;
@@ -18,14 +19,40 @@ static class Harness
     public static void StartLobby(string server = "127.0.0.2")
     {
         Runtime.Reset();
+        RestoreStatics();
         Device.OpenedUrls.Clear();
         Ads.NoFill = false;
         Store.Pays = false;
-        typeof(SceneStack).GetField("sceneNames", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Collections.Generic.List<string>());
-        SceneStack.initialSceneSet = false;
         string folder = Path.Combine(Path.GetTempPath(), "holdem-test-" + Guid.NewGuid().ToString("N"));
         Host.Program.Start(folder, server);
         Steps(3);
+    }
+
+    static Dictionary<FieldInfo, object> initialStatics;
+
+    /// <summary>Puts every static field of the game's own classes back to its value at the first
+    /// start, as a new launch of the app would have it.</summary>
+    static void RestoreStatics()
+    {
+        bool first = initialStatics == null;
+        if (first) initialStatics = new Dictionary<FieldInfo, object>();
+        foreach (var type in typeof(Game).Assembly.GetTypes())
+        {
+            if (type.ContainsGenericParameters) continue;
+            foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (f.IsLiteral || f.IsInitOnly) continue;
+                if (first) initialStatics[f] = Copy(f.GetValue(null));
+                else f.SetValue(null, Copy(initialStatics[f]));
+            }
+        }
+    }
+
+    static object Copy(object v)
+    {
+        if (v is Array a) return a.Clone();
+        if ((v is IList || v is IDictionary) && v.GetType().IsGenericType) return Activator.CreateInstance(v.GetType(), v);
+        return v;
     }
 
     public static void Steps(int frames)
