@@ -93,8 +93,9 @@ public class AdManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Picks the network with the lowest loaded ad index, where an index of -1 means nothing is
-    /// loaded. Ties go to AdMob first, then Audience Network.
+    /// Picks the network with the lowest loaded ad index among those with an ad ready, where an
+    /// index of -1 means nothing is loaded. Ties go to AdMob first, then Audience Network. Returns
+    /// false when no network has an ad ready.
     /// </summary>
     static public bool ViewAd(int adReason0) {
         adReason = adReason0;
@@ -102,15 +103,15 @@ public class AdManager : MonoBehaviour {
         AppConfig.LogEvent("view_ad");
 
         int admobIndex = AdmobManager.singleton.loadedAdIndex;
-        // 99999999 sorts an unloaded network last. Every network always satisfies one of the three
-        // checks, so the method returns true even when nothing is loaded, and the chosen ShowAd
-        // then reports NO_ADS_AVAILABLE.
-        if (admobIndex < 0) admobIndex = 99999999;
+        // 99999999 sorts a network without a ready ad last; its loaded index stays set after its ad
+        // has been shown.
+        if (admobIndex < 0 || !AdmobManager.AdReady()) admobIndex = 99999999;
         int applovinIndex = ApplovinManager.singleton.loadedAdIndex;
-        if (applovinIndex < 0) applovinIndex = 99999999;
+        if (applovinIndex < 0 || !ApplovinManager.AdReady()) applovinIndex = 99999999;
         int fanIndex = FANManager.singleton.loadedAdIndex;
-        if (fanIndex < 0) fanIndex = 99999999;
+        if (fanIndex < 0 || !FANManager.AdReady()) fanIndex = 99999999;
         Util.Log("VIEW AD: " + admobIndex + "\t" + applovinIndex + "\t" + fanIndex);
+        if (!AdsExists()) return false;
 
         if (admobIndex <= applovinIndex && admobIndex <= fanIndex) {
             Util.Log("VIEW AD: ADMOB");

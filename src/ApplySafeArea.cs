@@ -13,6 +13,6 @@ public class ApplySafeArea : MonoBehaviour
     float syr = 960f / Screen.height;
     
     panel.offsetMin = new Vector2 (safeArea.x * sxr, safeArea.y * syr);
-    panel.offsetMax = new Vector2 (-(Screen.width - safeArea.width) * sxr, -(Screen.height - safeArea.height) * syr);
+    panel.offsetMax = new Vector2 (-(Screen.width - safeArea.xMax) * sxr, -(Screen.height - safeArea.yMax) * syr);
     }
   }

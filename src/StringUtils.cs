@@ -144,6 +144,7 @@ public class StringUtils {
 					list[i]=list[i]+"."+list[i+2];
 					list.RemoveAt(i+1);
 					list.RemoveAt(i+1);
+					n=0;
 				}else{
 					n=0;
 				}
@@ -187,6 +188,7 @@ public class StringUtils {
 					list[i]=list[i]+"."+list[i+2];
 					list.RemoveAt(i+1);
 					list.RemoveAt(i+1);
+					n=0;
 				}else{
 					n=0;
 				}

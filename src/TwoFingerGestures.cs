@@ -104,7 +104,7 @@ public class TwoFingerGestures : MonoBehaviour {
       float xmul = (rt.localScale.x < 0) ? -1 : 1;
       float ymul = (rt.localScale.y < 0) ? -1 : 1;
 
-      rt.localScale = scale0 * f;
+      rt.localScale = new Vector3(scale0.x * f, Mathf.Abs(scale0.y) * f, scale0.z * f);
       if (rt.localScale.x < 0) {
         rt.localScale = new Vector3(
           -rt.localScale.x,

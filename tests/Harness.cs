@@ -23,6 +23,8 @@ static class Harness
         Device.OpenedUrls.Clear();
         Ads.NoFill = false;
         Store.Pays = false;
+        // The ad SDK's singleton would otherwise keep the handlers of earlier runs' managers.
+        typeof(GoogleMobileAds.Api.RewardBasedVideoAd).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         string folder = Path.Combine(Path.GetTempPath(), "holdem-test-" + Guid.NewGuid().ToString("N"));
         Host.Program.Start(folder, server);
         Steps(3);

@@ -1,5 +1,5 @@
 // Stand-in for the engine player's frame loop: Awake on creation (deferred while a scene is being
-// built), Start once before the first Update, Update, coroutines, LateUpdate, end-of-frame
+// built), Start once before the first Update, Update, coroutines, LateUpdate, OnGUI, end-of-frame
 // coroutines, OnApplicationFocus, scene loading and object cloning. One thread; other threads
 // hand work to it with Post.
 using System;
@@ -114,7 +114,8 @@ namespace EngineStandIn
             Time.frameCount++;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            while (posted.TryDequeue(out var action)) Safe(action);
+            // What was posted before this frame; what those post in turn waits for the next one.
+            for (int n = posted.Count; n > 0 && posted.TryDequeue(out var action); n--) Safe(action);
 
             foreach (var mb in behaviours.ToArray())
             {
@@ -128,6 +129,8 @@ namespace EngineStandIn
                 if (!co.done && !co.endOfFrame && co.lastStepFrame < Time.frameCount && Ready(co)) Advance(co);
             foreach (var mb in behaviours.ToArray())
                 if (mb.started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
+            foreach (var mb in behaviours.ToArray())
+                if (mb.started && mb.isActiveAndEnabled) Call(mb, "OnGUI");
             foreach (var co in coroutines.ToArray())
                 if (!co.done && co.endOfFrame) { co.endOfFrame = false; Advance(co); }
             coroutines.RemoveAll(c => c.done);
