@@ -20,6 +20,7 @@ namespace Host
             menu.dimChangeLeagueName = Image("Change League Name Dim", canvas, 0, 200, 400, 70).gameObject;
             menu.dimChangeLeagueName.GetComponent<Image>().raycastTarget = false;
 
+            Text("Config", canvas, "", 250, -440, 100, 30, 18).gameObject.AddComponent<ConfigString>();
             var bonus = Rect("Cards", canvas, 0, -100, 600, 200).gameObject.AddComponent<Bonus>();
             for (int i = 0; i < bonusCards.Length; i++)
             {

@@ -188,19 +188,29 @@ namespace Host
             {
                 if (!Visible(go)) continue;
                 var text = go.GetComponent<TMP_Text>();
-                if (text != null && text.alpha > 0.01f && Shown(text).Length > 0)
-                {
-                    var parent = go.transform.parent;
-                    if (parent != null && (parent.GetComponent<Keyboard>() != null || parent.GetComponent<EmojiKeyboard>() != null))
-                        keys.Add(Shown(text).Length == 0 ? "space" : Shown(text));
-                    else sb.AppendLine("  \"" + Shown(text) + "\"");
-                }
+                if (OnKeyboard(go)) { if (Key(go) is string key && !keys.Contains(key)) keys.Add(key); }
+                else if (text != null && text.alpha > 0.01f && Shown(text).Length > 0) sb.AppendLine("  \"" + Shown(text) + "\"");
                 if (Tappable(go)) tappable.Add(go.name);
             }
             if (keys.Count > 0) sb.AppendLine("Keys: " + string.Join(" ", keys));
             foreach (var line in Cards()) sb.AppendLine(line);
             sb.AppendLine("Tap: " + string.Join(", ", tappable));
             return sb.ToString();
+        }
+
+        static bool OnKeyboard(GameObject go) => go.transform.parent is Transform p && (p.GetComponent<Keyboard>() != null || p.GetComponent<EmojiKeyboard>() != null);
+
+        /// <summary>A key of the on-screen keyboards as look lists it and tap takes it: its letter,
+        /// "space" for a blank key, else its name (shift, delete, emoji1...); null when it is no key,
+        /// is slid off the screen or its keyboard's background is see-through (put away).</summary>
+        static string Key(GameObject go)
+        {
+            var text = go.GetComponent<TMP_Text>();
+            if (!OnKeyboard(go) || Center(go).y < 0 || go.GetComponent<Button>() != null || go.transform.parent.GetComponent<Image>() is Image bg && bg.color.a < 0.01f) return null;
+            if (text == null) return go.transform.childCount > 0 && !go.name.EndsWith("(Clone)") ? go.name : null;
+            if (text.alpha <= 0.01f) return null;
+            string s = Shown(text);
+            return s.Length == 0 ? "space" : s[0] >= 0xE000 && s[0] < 0xF900 ? go.name : s;
         }
 
         /// <summary>The cards face up on the table (face down: ??), by whose they are.</summary>
@@ -242,7 +252,7 @@ namespace Host
             {
                 if (go.name == name && Tappable(go)) byName = go;
                 var text = go.GetComponent<TMP_Text>();
-                if (text != null && Visible(go) && Shown(text) == name) byText = go;
+                if (OnKeyboard(go) ? Visible(go) && Key(go) == name : text != null && Visible(go) && Shown(text) == name) byText = go;
             }
             return byName ?? byText;
         }
@@ -269,14 +279,16 @@ namespace Host
             yield return null;
         }
 
-        /// <summary>Presses on the object, drags the pointer by dy pixels (up is positive) and lets go.</summary>
+        /// <summary>Presses on the object, holds it for a second's worth of frames (a long press), drags
+        /// the pointer by dy pixels (up is positive) and lets go.</summary>
         public static IEnumerator Drag(string name, float dy)
         {
             var target = Find(name);
             if (target == null) { Console.WriteLine("nothing to drag named \"" + name + "\""); yield break; }
             Vector2 at = Center(target);
             Pointer.Press(target, at);
-            yield return null;
+            int holdFrames = Application.targetFrameRate > 0 ? Application.targetFrameRate : 30;
+            for (int i = 0; i < holdFrames; i++) yield return null;
             const int steps = 10;
             for (int i = 1; i <= steps; i++)
             {

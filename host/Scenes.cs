@@ -122,6 +122,7 @@ namespace Host
         static void BuildAlertsAndKeyboard()
         {
             var meta = Canvas("Alerts");
+            meta.GetComponent<Canvas>().sortingOrder = 1; // drawn over the scenes' canvases
 
             // Keyboard, caret and caret handle (Iris hides "typing" when an alert closes).
             var kbRect = Rect("Keyboard", meta, 0, 0, 0, 360);
@@ -130,10 +131,12 @@ namespace Host
             kbRect.pivot = new Vector2(0.5f, 0);
             kbRect.anchoredPosition = Vector2.zero;
             var kbGo = kbRect.gameObject;
-            kbGo.AddComponent<CanvasGroup>();
+            kbGo.AddComponent<Image>(); // the keys' background; its alpha tells whether the letters show
             var keyboard = kbGo.AddComponent<Keyboard>();
             var slide = kbGo.AddComponent<SlidableDown>();
             slide.disabled = false;
+            slide.eventWhenHidden = new UnityEngine.Events.UnityEvent();
+            slide.eventWhenShown = new UnityEngine.Events.UnityEvent();
             kbGo.AddComponent<HideOnStart>();
             On(kbGo, EventTriggerType.PointerDown, keyboard.PointerDown);
             On(kbGo, EventTriggerType.PointerUp, keyboard.PointerUp);
@@ -153,10 +156,17 @@ namespace Host
             keyboard.accentsBackground = Image("Accents", kbRect, 0, 0, 60, 60, false).rectTransform;
             keyboard.accentsSelection = Image("Accent Selection", kbRect, 0, 0, 60, 60, false).rectTransform;
 
-            var emojiRect = Rect("Emoji Keyboard", meta, 0, 0, 640, 360, false);
+            var emojiRect = Rect("Emoji Keyboard", meta, 0, 0, 0, 360, false);
+            emojiRect.anchorMin = kbRect.anchorMin;
+            emojiRect.anchorMax = kbRect.anchorMax;
+            emojiRect.pivot = kbRect.pivot;
+            emojiRect.gameObject.AddComponent<Image>();
             var emoji = emojiRect.gameObject.AddComponent<EmojiKeyboard>();
             emoji.keyPrefab = keyPrefab;
-            emojiRect.gameObject.AddComponent<SlidableDown>().disabled = false;
+            var emojiSlide = emojiRect.gameObject.AddComponent<SlidableDown>();
+            emojiSlide.disabled = false;
+            emojiSlide.eventWhenHidden = new UnityEngine.Events.UnityEvent();
+            emojiSlide.eventWhenShown = new UnityEngine.Events.UnityEvent();
             keyboard.emojiKeyboard = emoji;
 
             var cursor = Image("Caret", meta, 0, 0, 4, 36).gameObject.AddComponent<Cursor>();
@@ -244,10 +254,13 @@ namespace Host
             league.offlineMessage = Text("League Offline", barRect, "League offline: no connection to the server", 0, 0, 560, 80, 24).gameObject.Hide();
 
             // Sign-up.
-            var onboardingCanvas = Canvas("League Onboarding Canvas");
+            // The onboarding is its own canvas: signing up hides the canvas, and the league table
+            // opens only while the onboarding is not showing.
+            var onboardingCanvas = Canvas("League Onboarding");
+            onboardingCanvas.gameObject.SetActive(false);
             league.leagueOnboardingCanvas = onboardingCanvas.gameObject.GetComponent<Canvas>();
-            var onboarding = Image("League Onboarding", onboardingCanvas, 0, 0, 640, 960, false).transform;
-            league.leagueOnboarding = onboarding.gameObject;
+            league.leagueOnboarding = onboardingCanvas.gameObject;
+            var onboarding = Image("League Onboarding Panel", onboardingCanvas, 0, 0, 640, 960).transform;
             Text("Onboarding Title", onboarding, "Join the weekly League: win chips as you climb the ranks.\nPick a name:", 0, 380, 600, 120, 28);
             BuildSignup(onboarding, "Sign Up", "Accept Name", signup => signup.AcceptName());
             Button("Not Now", onboarding, "Not now", 200, 150, 180, 60,

@@ -731,12 +731,12 @@ public class Keyboard : MonoBehaviour
 		string deletedString = "";
 		char deleted = 'X';
 		// The loop stops on a word separator or the 'ø' marker that DeleteAction returns at the
-		// start of the text. The separator itself is deleted and also recorded.
+		// start of the text. The separator itself is deleted and also recorded; the marker is not.
 		while (deleted != ' ' && deleted != ',' && deleted != '.' && deleted != '\n' && deleted != '\t' && deleted != 'ø')
 		{
 			deleted = DeleteAction(false);
 			
-			deletedString = deleted + deletedString;
+			deletedString = (deleted == 'ø' ? "" : deleted + "") + deletedString;
 		}
 		
 		deleted = 'X';
@@ -775,7 +775,7 @@ public class Keyboard : MonoBehaviour
 			deleted = DeleteAction(false);
 
 			// Terminators are deleted going backward but left out of the undo string. The forward
-			// pass appends whatever it stops on.
+			// pass appends the terminator it stops on, but not the 'ø' end marker.
 			if (deleted != '.' && deleted != '!' && deleted != '\n' && deleted != 'ø') {
 				deletedString = deleted + deletedString;
 			}
@@ -786,7 +786,7 @@ public class Keyboard : MonoBehaviour
 		{
 			deleted = DeleteForwardAction('.');
 			
-			deletedString += deleted;
+			deletedString += deleted == 'ø' ? "" : deleted + "";
 		}
 
 		// The forward pass leaves the terminator in place, and this steps the cursor past it.
@@ -832,9 +832,8 @@ public class Keyboard : MonoBehaviour
 	
 	private char DeleteForwardAction(char charToStopAt)
 	{
-		// 'ø' here means the end of the editable text. The last character counts as the end
-		// because of the END_HACK suffix.
-		if (cursor.lastCharIndex == textToEdit.text.Length - 1) {
+		// 'ø' here means the end of the editable text, where the END_HACK suffix starts.
+		if (cursor.lastCharIndex == textToEdit.text.Length - Cursor.END_HACK.Length) {
 			return 'ø';
 		}
 		

@@ -123,7 +123,10 @@ namespace UnityEngine
         public Sprite sprite;
     }
 
-    public class Canvas : Behaviour { }
+    public class Canvas : Behaviour
+    {
+        public int sortingOrder;
+    }
 
     public class CanvasGroup : Behaviour
     {

@@ -1,7 +1,8 @@
 // Stand-in for TextMeshPro's UI text: text, color, alpha, font size, and a simple fixed-width
 // layout behind textInfo, which the caret, the keyboard and the alerts read: each character is
 // 0.6 of the font size wide, lines are 1.2 of it high, and a line breaks at '\n' and where a
-// character other than a space would pass the rect's width.
+// character other than a space would pass the rect's width: before that word, or inside a word
+// longer than the line.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -68,11 +69,14 @@ namespace TMPro
             float Top(int l) => r.yMax - l * lh;
             for (int i = 0; i < s.Length; i++)
             {
-                // Spaces hang past the edge; any other character that does not fit starts a new line.
+                // Spaces hang past the edge; any other character that does not fit starts a new line
+                // with its word, whose characters are laid out again there.
                 if (s[i] != '\n' && s[i] != ' ' && r.width > w && x + w > r.xMax + 0.01f && i > first)
                 {
-                    lines.Add(Line(first, i - 1, Top(line), lh, size));
-                    line++; first = i; x = r.x;
+                    int start = s.LastIndexOf(' ', i - 1, i - first) + 1;
+                    if (start <= first) start = i;
+                    lines.Add(Line(first, start - 1, Top(line), lh, size));
+                    line++; first = i = start; x = r.x;
                 }
                 ti.characterInfo[i] = new TMP_CharacterInfo
                 {

@@ -4,6 +4,7 @@
 // part: it hands pointer presses, drags and hovers to the objects under the pointer.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -266,7 +267,8 @@ namespace EngineStandIn
 
         static PointerEventData Data() => new PointerEventData { position = last };
 
-        /// <summary>The last-drawn active graphic that contains the point.</summary>
+        /// <summary>The last-drawn active graphic that contains the point (root canvases drawn by
+        /// sortingOrder).</summary>
         public static GameObject Raycast(Vector2 position)
         {
             GameObject hit = null;
@@ -277,8 +279,9 @@ namespace EngineStandIn
                 if (g != null && g.raycastTarget && t is RectTransform rt && rt.rect.Contains(rt.InverseTransformPoint(position))) hit = t.gameObject;
                 foreach (Transform child in t) Walk(child);
             }
-            foreach (var go in Runtime.AllObjects())
-                if (go.transform.parent == null) Walk(go.transform);
+            var roots = Array.FindAll(Runtime.AllObjects(), go => go.transform.parent == null);
+            foreach (var go in roots.OrderBy(go => go.GetComponent<Canvas>() is Canvas c ? c.sortingOrder : 0))
+                Walk(go.transform);
             return hit;
         }
 
