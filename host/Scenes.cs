@@ -91,6 +91,7 @@ namespace Host
             new GameObject("IAP").AddComponent<IAP>();
             new GameObject("DiceManager").AddComponent<DiceManager>().dicePrefab = dicePrefab;
             new GameObject("BackgroundIdler").AddComponent<BackgroundIdler>();
+            new GameObject("PushManager").AddComponent<PushManager>();
 
             var sound = new GameObject("PersistentSound");
             var ps = sound.AddComponent<PersistentSound>();
