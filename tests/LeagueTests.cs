@@ -16,9 +16,10 @@ sealed class Server : IDisposable
     {
         if (config != null) File.WriteAllText(StatePath, "{\"config\":" + config + "}");
         string[] args = { "--state", StatePath, "--league-seconds", "604800", "--game-port", "20005", "--survey-tcp-port", "20004", "--survey-port", "20006", "--survey-chips", "3000" };
-        thread = new Thread(() => GameServer.Program.Run(args, stop, ready)) { IsBackground = true };
+        Exception failure = null;
+        thread = new Thread(() => { try { GameServer.Program.Run(args, stop, ready); } catch (Exception e) { failure = e; } }) { IsBackground = true };
         thread.Start();
-        Assert.True(ready.Wait(5000), "the server did not start");
+        Assert.True(ready.Wait(5000), "the server did not start: " + failure?.Message);
     }
 
     public string State => File.ReadAllText(StatePath);
