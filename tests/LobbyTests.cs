@@ -195,7 +195,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void TheReviewPromptAsksAfterADayAndLeadsToTheStoreOrAnEmail()
+    public void TheReviewPromptAsksAfterADayAndNotLovingItLeadsToAnEmail()
     {
         Harness.StartLobby();
         PlayerPrefs.SetInt("FIRST TIME OPENING APP", 1);
@@ -203,17 +203,7 @@ public class LobbyTests
         Harness.Tap("Cashier");
         Harness.Steps(3);
         Assert.Equal("Do You Love This App?", Iris.singleton.message.text);
-        Harness.Tap("Yes!");
-        Assert.StartsWith("Glad you love the app!", Iris.singleton.message.text);
-        Harness.Tap("Leave a Review");
-        Assert.Contains("market://details?id=sysarex.android.TexasHoldem", Device.OpenedUrls);
-        Assert.Equal(1, PlayerPrefs.GetInt("REVIEWED"));
-
-        PlayerPrefs.SetInt("REVIEWED", 0);
-        PlayerPrefs.SetInt("LOVES_IT", 0);
-        Tables.feedbackAlertPossible = true;
-        SceneStack.ReloadScene();
-        Harness.Steps(3);
+        // "Yes!" leading to the store is TextEntryTests.AnAlertsButtonRunsItsAction.
         Harness.Tap("Not Really");
         Harness.Tap("Send Email");
         Assert.Contains("mailto:poker@studio.example?subject=Feedback&body=", Device.OpenedUrls);

@@ -55,6 +55,7 @@ public class TextEntryTests
         Assert.Contains("Glad you love the app!", Harness.Look());
         Tap("Leave a Review");
         Assert.Equal(1, PlayerPrefs.GetInt("REVIEWED"));
+        Assert.Contains("market://details?id=sysarex.android.TexasHoldem", EngineStandIn.Device.OpenedUrls);
         Assert.False(Iris.alertVisible);
         Harness.NoErrors();
     }
