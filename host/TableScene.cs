@@ -159,6 +159,7 @@ namespace Host
             game.leaveTableText = Text("Leave Table Text", canvas, "", 0, -40, 560, 90, 30);
             game.leaveTableText.gameObject.SetActive(false);
             Button("Leave", canvas, "Leave", -250, 440, 120, 60, game.LeaveTable);
+            gameBoard.crossPromo = Button("Cross Promotion", canvas, "Try our other poker game!", 130, 440, 340, 60, game.crossPromo).gameObject;
             game.grandmasIntro = Panel(canvas, "Grandmas Intro", "Welcome to Grandma's table! Here you play for cookies, not chips.", out _);
             game.cardRevealAlert = Panel(canvas, "Card Reveal", "Here are the cards the others held.", out _);
 

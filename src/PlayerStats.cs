@@ -8,8 +8,8 @@ public static class PlayerStats {
 	private static List<string> preflopActions = new List<string>();
 
 	public static void Load() {
-		// A missing file leaves the list empty; an existing one is appended to whatever is already
-		// in memory.
+		// The list is replaced by what the file holds; a missing file leaves it empty.
+		preflopActions.Clear();
 		if (FileUtil0.Exists(Application.persistentDataPath + "/preflop_actions")) {
 			Message m = new Message(FileUtil0.ReadFileBytes(Application.persistentDataPath + "/preflop_actions"));
 			int actionsCount = m.read4Bytes();

@@ -83,6 +83,34 @@ public class TableTests
     }
 
     [Fact]
+    public void AHandWithTwoOpponentsRunsToItsEnd()
+    {
+        Harness.StartLobby();
+        PlayerPrefs.SetInt("prefs_opponents", 2);
+        Harness.Tap("Table 1");
+        Harness.Run(0.5f);
+        Assert.False(Game.opponents[0].gameObject.activeSelf);
+        Game.dealerIndex = 1;  // the button moves to seat 2, so the player acts first, facing the big blind
+        Harness.Tap("New Hand");
+        Assert.True(RunUntil(() => Game.actionButton.activeSelf));
+        Harness.Run(3);
+        Harness.Tap("Fold");
+        Assert.True(RunUntil(() => Game.newHandButton.activeSelf, 120));
+        Assert.Matches("win|take", Game.gameBoard.message.text);
+        Harness.Tap("New Hand");
+        Assert.True(RunUntil(() => !Game.newHandButton.activeSelf, 10));
+        Harness.NoErrors();
+    }
+
+    [Fact]
+    public void TheTablesPromotionOpensTheOtherGamesStorePage()
+    {
+        OpenTable();
+        Harness.Tap("Cross Promotion");
+        Assert.Contains(EngineStandIn.Device.OpenedUrls, url => url.StartsWith("market://details?id="));
+    }
+
+    [Fact]
     public void DraggingTheRaiseButtonUpRaises()
     {
         OpenTable();
@@ -191,8 +219,14 @@ public class TableTests
             return System.IO.File.Exists(Application.persistentDataPath + "/preflop_actions");
         }));
         var saved = new Message(System.IO.File.ReadAllBytes(Application.persistentDataPath + "/preflop_actions"));
-        int count = saved.read4Bytes();
+        Assert.Equal(1, saved.read4Bytes());
         Assert.Equal("2", saved.readString());
+
+        // Each lobby visit loads the saved hands again; the list holds each of them once.
+        PlayerStats.Load();
+        PlayerStats.Load();
+        PlayerStats.Save();
+        Assert.Equal(1, new Message(System.IO.File.ReadAllBytes(Application.persistentDataPath + "/preflop_actions")).read4Bytes());
 
         // Fewer than five hands measure nothing; then the share of hands played and raised.
         Assert.Equal(0, PlayerStats.PFR());
@@ -298,7 +332,7 @@ public class TableTests
         for (int seat = 1; seat <= 4; seat++) Game.opponents[seat - 1].SetStack(0);
         Game.dealerIndex = 4;  // the new hand moves the button to the next seat in play: seat 5
         Harness.Tap("New Hand");
-        Assert.True(RunUntil(() => Game.investmentInStage != null && Game.investmentInStage[0] == 10 && Game.dealerIndex == 5, 5));
+        Assert.True(RunUntil(() => Game.investmentInStage.Length > 0 && Game.investmentInStage[0] == 10 && Game.dealerIndex == 5, 5));
         Assert.Equal(2, Game.numActivePlayers());
         Assert.Equal(5, Game.investmentInStage[5]);
         Assert.Equal(5, Game.whoGoesFirst(0));
@@ -310,7 +344,7 @@ public class TableTests
     {
         OpenTable();
         Game.NewHand();
-        Assert.True(RunUntil(() => Game.investmentInStage != null && Game.currentPot == 15, 5));
+        Assert.True(RunUntil(() => Game.investmentInStage.Length > 0 && Game.currentPot == 15, 5));
         Game.newStage();
         Game.playerGone = new bool[6];
         Game.folded = new bool[6];
