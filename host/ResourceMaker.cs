@@ -1,8 +1,11 @@
 // Makes the data files in Resources/ (run once: Host --make-resources). The hole-card odds come
-// from the game's own Statistics.determineOdds0; the bots' network and the keyboard's prediction
-// table are in their plainest working form; the keyboard's key icons are blank.
+// from the game's own Statistics.determineOdds0 and the keyboard's prediction table from the game's
+// own English messages; the bots' network is in its plainest working form; the key icons are blank.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace Host
@@ -15,7 +18,7 @@ namespace Host
             foreach (var key in new[] { "key_shift_off", "key_shift_on", "key_delete", "key_numbers", "key_letters", "key_symbols", "key_emoji2", "key_return" })
                 File.WriteAllBytes(Path.Combine(folder, key + ".png"), new Texture2D(1, 1).EncodeToPNG());
             File.WriteAllBytes(Path.Combine(folder, "population_10_best.bytes"), Population());
-            File.WriteAllBytes(Path.Combine(folder, "char_nodes_exp.bytes"), CharNodes());
+            File.WriteAllBytes(Path.Combine(folder, "char_nodes_exp.bytes"), CharNodes(Path.Combine(folder, "..", "src")));
             HandRanking.init();
             for (int opponents = 1; opponents <= 5; opponents++)
             {
@@ -50,15 +53,64 @@ namespace Host
             return m.returnBytes();
         }
 
-        /// <summary>A root node that expects every character equally, after UnityCharNode's 4-byte header.</summary>
-        static byte[] CharNodes()
+        /// <summary>How often each character follows a context, and the contexts one character longer.</summary>
+        class CharCounts
         {
+            public readonly int[] counts = new int[UnityCharNode.numChars];
+            public readonly CharCounts[] children = new CharCounts[UnityCharNode.numChars];
+            public CharCounts Child(int c) => children[c] ??= new CharCounts();
+        }
+
+        /// <summary>UnityCharNode's tree, after its 4-byte header: how often each character follows
+        /// each preceding character and each pair of them, counted over the game's own English
+        /// messages (the string literals in src/ with a space and a lower-case letter), lower-cased
+        /// as Keyboard looks them up.</summary>
+        static byte[] CharNodes(string src)
+        {
+            var root = new CharCounts();
+            foreach (var file in Directory.GetFiles(src, "*.cs"))
+                foreach (Match literal in Regex.Matches(File.ReadAllText(file), @"(?<![\\@])""((?:[^""\\\n]|\\.)*)"""))
+                {
+                    string text = Regex.Replace(literal.Groups[1].Value, @"\\.", " ").ToLowerInvariant();
+                    if (!text.Contains(' ') || !Regex.IsMatch(text, "[a-z]")) continue;
+                    // A message follows spaces, as nextCharExpectations pads the text before the caret;
+                    // characters the table has no slot for count as spaces, as charMap takes them.
+                    text = Regex.Replace("  " + text, "[^ -~]", " ");
+                    for (int i = 2; i < text.Length; i++)
+                    {
+                        int c = UnityCharNode.charMap[text[i]], before = UnityCharNode.charMap[text[i - 1]];
+                        root.counts[c]++;
+                        root.Child(before).counts[c]++;
+                        root.Child(before).Child(UnityCharNode.charMap[text[i - 2]]).counts[c]++;
+                    }
+                }
             var m = new Message();
             m.write4Bytes(1);
-            m.writeByte(UnityCharNode.numChars);
-            for (int i = 0; i < UnityCharNode.numChars; i++) { m.writeByte(i); m.writeByte(1); }
-            m.writeByte(0);
+            WriteCharNode(m, root, 1);
             return m.returnBytes();
+        }
+
+        /// <summary>A node as UnityCharNode.readExpectationsFromMessage reads it. Each expectation is
+        /// the character's share of what follows the node's context, times 255, the most a byte
+        /// holds: a deeper node's smoothing is 0.6 of its parent's highest expectation, so a context
+        /// that one character mostly follows stands out from it and an even one hardly does. The
+        /// root gives every character at least 1, so each key can win where no deeper node is known.</summary>
+        static void WriteCharNode(Message m, CharCounts node, int least)
+        {
+            int total = Math.Max(1, node.counts.Sum());
+            var expectations = new List<(int c, int e)>();
+            for (int c = 0; c < UnityCharNode.numChars; c++)
+            {
+                int e = Math.Max(least, (int)Math.Round(255.0 * node.counts[c] / total));
+                if (e > 0) expectations.Add((c, e));
+            }
+            m.writeByte(expectations.Count);
+            foreach (var (c, e) in expectations) { m.writeByte(c); m.writeByte(e); }
+            var children = new List<int>();
+            for (int c = 0; c < UnityCharNode.numChars; c++) if (node.children[c] != null) children.Add(c);
+            m.writeByte(children.Count);
+            foreach (int c in children) m.writeByte(c);
+            foreach (int c in children) WriteCharNode(m, node.children[c], 0);
         }
 
         /// <summary>Statistics.loadHoleCardOdds' layout: for each pair of deck0 cards j &lt; k, in that

@@ -124,16 +124,10 @@ public class TextEntryTests
     public void ATapBetweenKeysTakesTheLetterThePredictionFavours()
     {
         SignUpBox();
-        // Every letter as likely, except that 'u' is far likelier after 'q'.
-        var m = new Message();
-        m.writeByte(UnityCharNode.numChars);
-        for (int i = 0; i < UnityCharNode.numChars; i++) { m.writeByte(i); m.writeByte(1); }
-        m.writeByte(1); m.writeByte(UnityCharNode.charMap['q']);
-        m.writeByte(1); m.writeByte(UnityCharNode.charMap['u']); m.writeByte(100); m.writeByte(0);
-        Kb.rootCharNode.readExpectationsFromMessage(new Message(m.returnBytes()));
-
-        Vector2 between = At("y") * 0.6f + At("u") * 0.4f;
-        foreach (var before in new[] { "a", "q" })
+        // The shipped table, counted over the game's messages: after 'a' the nearer 'g' is likely
+        // ("league"), after 't' the farther 'h' is far likelier ("the").
+        Vector2 between = At("g") * 0.6f + At("h") * 0.4f;
+        foreach (var before in new[] { "a", "t" })
         {
             Tap(before);
             Pointer.Press(Kb.gameObject, between);
@@ -141,7 +135,7 @@ public class TextEntryTests
             Pointer.Release(between);
             Harness.Steps(2);
         }
-        Assert.Equal("ayqu", Text);
+        Assert.Equal("agth", Text);
         Harness.NoErrors();
     }
 
