@@ -340,13 +340,17 @@ namespace EngineStandIn
                 bool engineType = t.Assembly == typeof(Runtime).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly) continue;
-                    if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (!Serialized(f, engineType)) continue;
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType) || (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(Dictionary<,>))) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map));
                 }
             }
         }
+
+        /// <summary>Whether the engine keeps the field with its object: a script's public and
+        /// [SerializeField] fields, and every field of the engine's own components.</summary>
+        internal static bool Serialized(FieldInfo f, bool engineType) =>
+            !f.IsNotSerialized && !f.IsInitOnly && (engineType || f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
 
         static object CopyValue(object v, Dictionary<object, object> map)
         {
