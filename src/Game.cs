@@ -1272,10 +1272,11 @@ public class Game : MonoBehaviour {
 			bool fc = false;
 			bool fchk = check.gameObject.activeSelf;
 			int fri = 0;
-			// Pushing more than the call amount makes the difference a raise. Otherwise a call is
-			// made unless the check control is showing.
+			// Pushing more than the call amount makes the difference a raise, and no check. Otherwise
+			// a call is made unless the check control is showing.
 			if(Player.amountToPush > (this.callLevel - this.investmentInStage[0])) {
 				fri = Player.amountToPush - (this.callLevel - this.investmentInStage[0]);
+				fchk = false;
 			} else {
 				fc = !fchk;
 			}

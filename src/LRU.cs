@@ -49,10 +49,17 @@ public class LRU<TKey, TValue> {
                 this.tail = this.tail.Previous;
                 if (this.tail != null) {
                     this.tail.Next = null;
+                } else {
+                    this.head = null;
                 }
             }
 
             this.entries.Add( key, entry );
+        } else if (entry.Value is Sprite && !ReferenceEquals(entry.Value, value)) {
+            // A Sprite that is replaced goes back to the pool too.
+            var sprite = (Sprite)(object)entry.Value;
+            Pools.PutBackTexture2D(sprite.texture);
+            UnityEngine.Object.Destroy(sprite);
         }
 
         // Also runs for an existing key, so Put overwrites the value and marks it most recent.
@@ -90,6 +97,9 @@ public class LRU<TKey, TValue> {
         this.head = entry.Next;
         if (this.head != null) {
             this.head.Previous = null;
+        }
+        if (this.tail == entry) {
+            this.tail = null;
         }
 				
 		if (entry.Value is Sprite) {

@@ -320,8 +320,10 @@ public static void SetChips(string message, int numChips, bool updateChips)
 
 public int PushChips()
 	{
-		PushChips(amountToPush);
-		return amountToPush;
+		// The inner push clears amountToPush, so the amount is kept first.
+		int pushed = amountToPush;
+		PushChips(pushed);
+		return pushed;
 	}
 
 	public void FadeActionTextImmediately()

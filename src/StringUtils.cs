@@ -46,7 +46,7 @@ public class StringUtils {
 		return Regex.Replace(
 			text,
 			@"\\u(?<Value>[a-zA-Z0-9]{4})", 
-			m => char.ConvertFromUtf32(int.Parse(m.Groups["Value"].Value, System.Globalization.NumberStyles.HexNumber))
+			m => ((char)int.Parse(m.Groups["Value"].Value, System.Globalization.NumberStyles.HexNumber)).ToString()
 		);
 	}
 

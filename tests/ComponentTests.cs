@@ -651,6 +651,7 @@ public class ComponentTests : IDisposable
         Assert.Equal(new[] { "x", "1", "2.5" }, StringUtils.splitBySpace("x 1 2 . 5"));
         Assert.Equal(new[] { "1", "2.5" }, StringUtils.splitByChar("1;2;.;5", ';'));
         Assert.Equal("é♠😀", StringUtils.DecodeUTF16(StringUtils.DecodeUTF8("\\u00e9\\u2660\\U0001F600")));
+        Assert.Equal("😀", StringUtils.DecodeUTF8("\\ud83d\\ude00"));
         Assert.Equal("a♠b", StringUtils.RemoveUnicodeEscapes("a\\u2660b"));
         Assert.Equal(new[] { "1", "2" }, StringUtils.FindStrings("<b>1</b> <b>2</b> <b>3", "<b>", "</b>"));
     }

@@ -70,6 +70,11 @@ public class CoreRulesTests
         Assert.Equal("--", Deck.fullCardName(0));
         Assert.Equal(52, new System.Collections.Generic.HashSet<int>(Deck.deck0).Count);
         foreach (int card in Deck.deck0) Assert.Equal(card, Deck.encodeCard(Deck.fullCardName(card)));
+
+        // A card marked as removed (one already known on the table) is never dealt.
+        var deck = new Deck();
+        for (int i = 1; i < 52; i++) deck.removeCard(Deck.deck0[i]);
+        Assert.Equal(Deck.deck0[0], deck.removeRandomCard());
     }
 
     [Fact]
@@ -155,5 +160,13 @@ public class CoreRulesTests
         lru.Remove("a");
         Assert.False(lru.TryGetValue("a", out _));
         Assert.True(lru.TryGetValue("d", out _));
+
+        // Emptied by Remove, the cache fills and evicts as a new one.
+        lru.Remove("d");
+        lru.Put("e", 5);
+        lru.Put("f", 6);
+        lru.Put("g", 7);
+        Assert.False(lru.TryGetValue("e", out _));
+        Assert.True(lru.TryGetValue("f", out _) && lru.TryGetValue("g", out _));
     }
 }

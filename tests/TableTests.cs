@@ -128,6 +128,18 @@ public class TableTests
     }
 
     [Fact]
+    public void PushingTheStagedChipsGivesTheirAmount()
+    {
+        OpenTable();
+        DealWithPlayerFirst();
+        Harness.Do(Host.Commands.Drag("Raise", 300));
+        int staged = Player.amountToPush;
+        Assert.True(staged > 10);
+        Assert.Equal(staged, Game.player.PushChips());
+        Assert.Equal(500 - staged, Player.chipsInStack);
+    }
+
+    [Fact]
     public void LeavingWithChipsInPlayWarnsAndTheStackGoesBackToTheBankroll()
     {
         OpenTable();
@@ -135,6 +147,7 @@ public class TableTests
         Harness.Tap("Action");
         Harness.Run(1);
         Assert.Equal(490, Player.chipsInStack);
+        Assert.Equal(0.0, Game.buildInputs(0, 0)[9]);  // a call, no raise: the raise share is 0
         Harness.Tap("Leave");
         Assert.Contains("chips in play", Iris.singleton.message.text);
         Harness.Tap("Leave Anyways");
