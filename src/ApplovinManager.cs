@@ -19,6 +19,7 @@ public class ApplovinManager : MonoBehaviour {
     private List<string> adIDs;
     private int currentAdIndex = 0;
     private static bool rewardUser = false;
+    private bool loading = false;
 
     void Start () {
         if (singleton != null) {
@@ -43,9 +44,10 @@ public class ApplovinManager : MonoBehaviour {
             LoadAd(true);
             retryTimestamp = -1;
         }
+        // The 30 s check waits for a pending load and for a scheduled retry.
         if (Util.NowInSeconds() > checkTimestamp) {
             checkTimestamp = Util.NowInSeconds() + 30;
-            if (!AdReady()) {
+            if (!AdReady() && !loading && retryTimestamp < 0) {
                 LoadAd(true);
             }
         }
@@ -56,14 +58,15 @@ public class ApplovinManager : MonoBehaviour {
             currentAdIndex = 0;
         }
         Util.Log("APPLOVIN[" + currentAdIndex + "]: LOADING AD");
+        loading = true;
         AppLovin.LoadRewardedInterstitial(adIDs[currentAdIndex]);
     }
 
     private void onAppLovinEventReceived(string ev) {
         Util.Log("APPLOVIN[" + currentAdIndex + "]: " + ev);
 
-        // Matched by prefix because the event carries extra text. adLoaded is cleared here because
-        // the shown ad has been used up.
+        // Matched by prefix because the event carries extra text. adLoaded is cleared here and on
+        // HIDDENREWARDED because the shown ad has been used up, rewarded or not.
         if (ev.StartsWith("REWARDAPPROVEDINFO")) {
             rewardUser = true;
             adLoaded = false;
@@ -71,12 +74,14 @@ public class ApplovinManager : MonoBehaviour {
         }
 
         if (ev.Equals("LOADEDREWARDED")) {
+            loading = false;
             loadedAdIndex = currentAdIndex;
             adLoaded = true;
             return;
         }
 
         if (ev.Equals("LOADFAILED")) {
+            loading = false;
             adLoaded = false;
             loadedAdIndex = -1;
             currentAdIndex += 1;
@@ -93,6 +98,7 @@ public class ApplovinManager : MonoBehaviour {
         }
 
         if (ev.Equals("HIDDENREWARDED")) {
+            adLoaded = false;
             if (rewardUser) {
                 AdManager.status = AdManager.REWARD_USER;
             }

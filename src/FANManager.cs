@@ -68,7 +68,12 @@ public class FANManager : MonoBehaviour
  		}
 		Util.Log("FAN[" + currentAdIndex + "]: LOADING AD");
 
-		rewardedVideoAd = new RewardedVideoAd(adIDs[currentAdIndex]);
+		// The ad object it replaces, loading or used up, is released with its handlers.
+		if (rewardedVideoAd != null)
+		{
+			rewardedVideoAd.Dispose();
+		}
+		RewardedVideoAd ad = rewardedVideoAd = new RewardedVideoAd(adIDs[currentAdIndex]);
 
         // Register the ad and attach event handlers.
         rewardedVideoAd.Register(this.gameObject);
@@ -81,6 +86,8 @@ public class FANManager : MonoBehaviour
         };
 		rewardedVideoAd.RewardedVideoAdDidFailWithError = delegate(string error)
 		{
+		    // A replaced ad's late failure leaves the current ad and the index alone.
+		    if (ad != rewardedVideoAd) return;
 		    Util.Log("FAN[" + currentAdIndex + "]: RewardedVideoAdDidFailWithError: " + error);
 		    loadedAdIndex = -1;
 

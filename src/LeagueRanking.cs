@@ -219,6 +219,7 @@ public class LeagueRanking : MonoBehaviour
             // Recomputed only when the player's points change or a fresh server payload arrived,
             // not every frame.
             bool needToCheck = (lastProcessedPoints != currentPoints || leagueStatsUpdated);
+            long previousPoints = lastProcessedPoints;
             lastProcessedPoints = currentPoints;
 
             if (leagueStatsUpdated)
@@ -271,14 +272,18 @@ public class LeagueRanking : MonoBehaviour
 
                         string username = leagueStats.readString();
                         float points = leagueStats.read8Bytes();
+                        // The player's own entry, where the server lists it, is not a rival.
+                        if (username.Equals(Networking.username))
+                        {
+                            continue;
+                        }
 
                         // Adds a fraction under 0.01 per name as a tie-breaker, so equal scores
                         // keep a stable order and rarely equal the player's whole number exactly.
                         points += CryptoUtil.hashFloat(username) / 100;
 
-                        // The player's own entry is in the list and adds one rank, so rank starts
-                        // at 1 and ends one below a pure count; nearest rivals skip it because its
-                        // points truncate to the player's gain.
+                        // Rank starts at 1 and adds one for each rival at or above the player's
+                        // gain.
                         if (points >= userGainSinceLastUpdate)
                         {
                             rank++;
@@ -319,9 +324,8 @@ public class LeagueRanking : MonoBehaviour
                         heroPoints.text = StringUtils.NumericAbbreviation(userGainSinceLastUpdate);
                     }
 
-                    // lastProcessedPoints was already set to currentPoints above, so the change
-                    // check here is against the value just written.
-                    if (lastProcessedPoints != -1 && lastProcessedPoints != currentPoints)
+                    // Flashes the points when they changed since the last frame.
+                    if (previousPoints != -1 && previousPoints != currentPoints)
                     {
                         CustomAnimation anim = new CustomAnimation(heroPoints, 0.25f);
                         anim.alpha1 = 1f; anim.alpha2 = initialPointsAlpha;
@@ -633,8 +637,7 @@ public class LeagueRanking : MonoBehaviour
 
         List<Pair<string,float>> summaryData = new List<Pair<string, float>>();
 
-		// The player is added with local points; their own server entry is also in the list and
-		// may appear twice.
+		// The player is added with local points; their own server entry, where listed, is skipped.
 		Pair<string, float> userPair = new Pair<string, float>(Networking.username, userGainSinceLastUpdate);
         summaryData.Add(userPair);
      
@@ -647,6 +650,10 @@ public class LeagueRanking : MonoBehaviour
             string username = league2.readString();
             long points = league2.read8Bytes();
             float floatPoints = points;
+            if (username.Equals(Networking.username))
+            {
+                continue;
+            }
 
             if (!username.Equals(Networking.username))
             {
@@ -669,12 +676,12 @@ public class LeagueRanking : MonoBehaviour
         );
 
         // The table has exactly 25 rows and leagueSummaries needs at least that many. Rows beyond
-        // count are blank; count+1 entries exist with the player row.
+        // summaryData, the player row and the others, are blank.
         for(int i = 0; i < 25; i++)
         {
             LeagueSummary leagueSummary = leagueSummaries[i];
 
-            if (i > count)
+            if (i >= summaryData.Count)
             {
                 leagueSummary.place.text = "";
                 leagueSummary.user.text = "";
@@ -737,6 +744,7 @@ public class LeagueRanking : MonoBehaviour
     {
         Util.Log("CreateNewLeagueNetworkError");
 
+        waitIndicator.RemoveWaiter();
         creatingNewLeague = false;
 
         // Retried at next launch from Start.

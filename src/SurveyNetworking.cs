@@ -32,14 +32,14 @@ public class SurveyNetworking : MonoBehaviour {
 	public void NetworkError(){
 		waitingIndicator.RemoveWaiter();
 		
-		Iris.reloadSceneOnNextAlertClose = true;
-		
-		// Writes the error timestamp at most once per hour. For example, an error 1800 s after the
-		// last one leaves the stored value unchanged.
+		// Shows the error and writes its timestamp at most once per hour. For example, an error
+		// 1800 s after the last one shows nothing and leaves the stored value unchanged.
 		int lastShown = PlayerPrefs.GetInt("SURVEY CHECK ERROR", 0);
 		if (Util.NowInSeconds() - lastShown > 3600) {
 			PlayerPrefs.SetInt("SURVEY CHECK ERROR", Util.NowInSeconds());
 			PlayerPrefs.Save();
+			Iris.reloadSceneOnNextAlertClose = true;
+			Iris.ShowMessageWithoutTitle("Unfortunately, a network error occurred.  Please try again later.");
 		}
 	}
 	

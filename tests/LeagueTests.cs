@@ -304,6 +304,14 @@ public class LeagueTests
         ShowStats(Stats(1000, ("top", 400), ("near", 600)));
         Assert.Equal("2nd", League.rankText.text);
         Assert.Equal("500 points", League.heroPoints.text);
+
+        // A list that holds the player too: that entry is neither a rival nor a second row.
+        PlayerPrefs.SetString("UserPointsLong", "1050");
+        ShowStats(Stats(1000, ("top", 400), ("me", 50), ("low", 20)));
+        Assert.Equal("2nd", League.rankText.text);
+        Harness.Tap("Not Now");
+        League.ShowLeagueSummary();
+        Assert.Equal(new[] { "top", "me (you)", "low", "" }, System.Array.ConvertAll(League.leagueSummaries[..4], row => row.user.text));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Reflection;
 using EngineStandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -192,6 +193,51 @@ public class LobbyTests
         Assert.Equal(1000, Bankroll);
         Tables.singleton.ShowAdForCookies();
         Assert.Contains("no ads available", Iris.singleton.message.text);
+    }
+
+    [Fact]
+    public void AdNetworksLoadInTurnAndUseEachAdOnce()
+    {
+        Harness.StartLobby();
+        var applovin = ApplovinManager.singleton;
+        void Set(string field, long value) => typeof(ApplovinManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(applovin, value);
+        void Send(string ev) => applovin.gameObject.SendMessage("onAppLovinEventReceived", ev);
+
+        // An ad closed before it earned the reward is used up all the same.
+        Send("LOADEDREWARDED");
+        Send("HIDDENREWARDED");
+        Assert.False(ApplovinManager.AdReady());
+
+        // The zone that has no fill hands on to the next; the 30-second check does not start over.
+        Set("retryTimestamp", -1);
+        Set("checkTimestamp", -1);
+        Ads.NoFill = true;
+        Harness.Steps(1);
+        Ads.NoFill = false;
+        Harness.Steps(2);
+        Assert.Equal(1, applovin.loadedAdIndex);
+
+        // Once every zone has failed, the check waits for the retry five minutes later.
+        Ads.NoFill = true;
+        applovin.LoadAd(true);
+        Harness.Steps(AppConfig.ApplovinAdIDs().Count + 1);
+        Ads.NoFill = false;
+        Set("checkTimestamp", -1);
+        Harness.Steps(2);
+        Assert.False(ApplovinManager.AdReady());
+
+        // An Audience Network ad replaced while it loads is let go, and its late failure leaves the
+        // new one alone.
+        var fanAd = typeof(FANManager).GetField("rewardedVideoAd", BindingFlags.NonPublic | BindingFlags.Static);
+        FANManager.singleton.LoadAd(true);
+        var replaced = (AudienceNetwork.RewardedVideoAd)fanAd.GetValue(null);
+        FANManager.singleton.LoadAd(true);
+        Harness.Steps(2);
+        Assert.True(FANManager.AdReady());
+        Assert.False(replaced.IsValid());
+        replaced.RewardedVideoAdDidFailWithError("No fill");
+        Assert.True(FANManager.AdReady());
+        Harness.NoErrors();
     }
 
     [Fact]
