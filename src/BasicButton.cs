@@ -16,8 +16,12 @@ public class BasicButton : MonoBehaviour
         if (Iris.alertVisible)
             return;
         
-        if (!RectUtil.ContainsWorldPoint(gameObject, Input.mousePosition))
+        // A press that is let go away from the button ends there.
+        if (!RectUtil.ContainsWorldPoint(gameObject, Input.mousePosition)) {
+            if (!EventUtil.mouseDown())
+                wasPressed = false;
             return;
+        }
         if (EventUtil.mouseDown())
         {
             if (!wasPressed)

@@ -318,7 +318,7 @@ public class Cursor : MonoBehaviour {
               lastCharIndex = FindCharIndex(local);
               lastMovementWasHorizontal = false;
               MoveToLastCharIndex(false);
-              if (RectUtil.ContainsWorldPoint(scroll.gameObject, Input.mousePosition)) {
+              if (scroll != null && RectUtil.ContainsWorldPoint(scroll.gameObject, Input.mousePosition)) {
                 droplet.gameObject.SetActive(true);
               }
               droplet.transform.position = transform.position + dropletOffset;

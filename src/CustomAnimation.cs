@@ -178,7 +178,8 @@ public class CustomAnimation
     
     float fraction = elapsed / duration;
     
-    if (noAnimation)
+    // A zero duration ends at once rather than dividing by zero.
+    if (noAnimation || duration == 0)
       fraction = 1;
   
     if (canvasGroup != null)

@@ -46,8 +46,8 @@ public class CustomScroller : MonoBehaviour
     }
 
     /// <summary>
-    /// Pools the visible cells and resizes the content. The cells themselves are rebuilt on the
-    /// next Update, not here.
+    /// Pools the visible cells, but for explicit ones, and resizes the content. The cells
+    /// themselves are rebuilt on the next Update, not here.
     /// </summary>
     public void RefreshScrollerContent()
     {
@@ -60,7 +60,8 @@ public class CustomScroller : MonoBehaviour
             {
                 RectTransform rt = currentCells[c];
                 rt.gameObject.SetActive(false);
-                freeCells.Add(rt);
+                if (!explicitCells.ContainsValue(rt))
+                    freeCells.Add(rt);
             }
         }
         lock (currentCells)
@@ -361,7 +362,8 @@ public class CustomScroller : MonoBehaviour
         lock (currentCells)
         {
             // Pooled cells are taken out of currentCells after this loop, so adding them to
-            // freeCells does not shift the indices being walked.
+            // freeCells does not shift the indices being walked; an explicit cell is taken out at
+            // once, and the walk steps back one.
             for (int c = 0; c < currentCells.Count; c++)
             {
                 RectTransform rt = currentCells[c];
@@ -371,6 +373,7 @@ public class CustomScroller : MonoBehaviour
                     if (explicitCells.ContainsKey(StringUtils.toInt(rt.name, -1)))
                     { // if it was explicitly created, just remove from current cells
                         currentCells.Remove(rt);
+                        c--;
                     }
                     else
                     {

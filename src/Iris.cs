@@ -300,7 +300,7 @@ public class Iris : MonoBehaviour {
         singleton.defaultSingleTextBox.DelayedGainFocus(true);
 
         // -1 means no limit was requested, so the entry box keeps its current maxLength. Hide
-        // resets the value to -1, so a limit applies to one prompt only.
+        // resets the value to -1 and the box to no limit, so a limit applies to one prompt only.
         if(maxLength0 != -1) {
             singleton.defaultSingleTextBox.maxLength = maxLength0;
         }
@@ -381,8 +381,8 @@ public class Iris : MonoBehaviour {
         singleton.animator.AddAnimation(anim);
 
         //Return input to wherever it was before the iris popup.
-        charIndexBeforeAlert = Cursor.singleton.lastCharIndex;
-        activeBoxBeforeAlert = Keyboard.singleton.textEntryBox;
+        if(Cursor.singleton != null) { charIndexBeforeAlert = Cursor.singleton.lastCharIndex; }
+        if(Keyboard.singleton != null) { activeBoxBeforeAlert = Keyboard.singleton.textEntryBox; }
         singleton.defaultLoginTextBox.DelayedGainFocus(true);
 
         singleton.buttons[0].GetComponentInChildren<TextMeshProUGUI>().text = "OK";
@@ -451,6 +451,9 @@ public class Iris : MonoBehaviour {
             reloadSceneOnNextAlertClose = false;
         }
 
+        if(maxLength0 != -1) {
+            defaultSingleTextBox.maxLength = 0;
+        }
         maxLength0 = -1;
 
         //Put keyboard back to how it was before the alert was shown.

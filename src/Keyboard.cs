@@ -781,6 +781,8 @@ public class Keyboard : MonoBehaviour
 			}
 		}
 
+		// The terminator the backward pass deleted, or 'ø' at the start of the text.
+		char deletedBefore = deleted;
 		deleted = 'X';
 		while (deleted != '.' && deleted != '!' && deleted != '\n' && deleted != 'ø')
 		{
@@ -788,9 +790,20 @@ public class Keyboard : MonoBehaviour
 			
 			deletedString += deleted == 'ø' ? "" : deleted + "";
 		}
+		// The kept terminator stands in the undo string for the one deleted before the sentence.
+		// With none deleted before it, it is left out; with none kept at the end of the text, the
+		// deleted one goes back first.
+		if (deletedBefore == 'ø' && deleted != 'ø') {
+			deletedString = deletedString.Substring(0, deletedString.Length - 1);
+		} else if (deletedBefore != 'ø' && deleted == 'ø') {
+			deletedString = deletedBefore + deletedString;
+		}
 
-		// The forward pass leaves the terminator in place, and this steps the cursor past it.
-		cursor.MoveCursorHorizontally(1); //move past the period
+		// The forward pass leaves the terminator in place, and this steps the cursor past it,
+		// unless nothing before the sentence was deleted to stand for it.
+		if (deletedBefore != 'ø') {
+			cursor.MoveCursorHorizontally(1); //move past the period
+		}
 
 		deletedStrings.Add(deletedString);
 	}
@@ -970,7 +983,7 @@ public class Keyboard : MonoBehaviour
 		accentsBackground.gameObject.SetActive(true);
 		// The background is centred between the key and its top accent. It spans Length-1 rows,
 		// for example six accents for a give five row-heights.
-		accentsBackground.transform.localPosition = new Vector3(triggeringKey.rectTransform.localPosition.x, triggeringKey.transform.localPosition.y + triggeringKey.rectTransform.rect.height*firstString.Length/2, 0);
+		accentsBackground.transform.localPosition = new Vector3(triggeringKey.rectTransform.localPosition.x, triggeringKey.transform.localPosition.y + triggeringKey.rectTransform.rect.height*(firstString.Length-1)/2, 0);
 		accentsBackground.sizeDelta = new Vector2(triggeringKey.rectTransform.sizeDelta.x, triggeringKey.rectTransform.rect.height*(firstString.Length-1));
 	}
 

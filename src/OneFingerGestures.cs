@@ -3,6 +3,7 @@ using UnityEngine;
 public class OneFingerGestures : MonoBehaviour
 {
 	private Vector2 initialPosition = Vector2.zero;
+	private bool initialPositionSet = false;
 	private Vector2 fingerOne0 = Vector2.zero;
     private RectTransform rt;
     private Vector2 originalCenterInCanvas0;
@@ -27,8 +28,10 @@ public class OneFingerGestures : MonoBehaviour
 
         // center the object on the finger
         // only maintain the original offset, don't alter the zoom
-        if (initialPosition == Vector2.zero)
+        if (!initialPositionSet) {
             initialPosition = rt.localPosition;
+            initialPositionSet = true;
+        }
 
         if (EventUtil.mouseDown())
         {

@@ -286,15 +286,22 @@ public class ComponentTests : IDisposable
     public void CustomScrollerShowsExplicitCellsAsGivenAndRefreshesItsContent()
     {
         var (scroller, content, view) = Scroller();
+        var header = new GameObject("Header").AddComponent<RectTransform>();
         var banner = new GameObject("Banner").AddComponent<RectTransform>();
+        scroller.AddExplicitCell(0, header);
         scroller.AddExplicitCell(1, banner);
         scroller.GetComponent<CustomScrollerContent>().UpdateScrollerContent();
         Frames(1);
-        Assert.Equal(new[] { "0: 0", "1:", "2: 2" }, Shown(content));
+        Assert.Equal(new[] { "0:", "1:", "2: 2" }, Shown(content));
         Assert.Same(banner, content.GetChild(1));
         Assert.Equal(50, banner.rect.height);
 
-        Drag(view, 160); // the banner leaves the view and is not reused for another cell
+        scroller.RefreshScrollerContent(); // refreshed while they show, each stays at its own index
+        Frames(1);
+        Assert.Equal(new[] { "0:", "1:", "2: 2" }, Sorted(content));
+
+        Drag(view, 160); // both leave the view and neither is reused for another cell
+        Assert.False(header.gameObject.activeSelf);
         Assert.False(banner.gameObject.activeSelf);
         Assert.Equal("1", banner.name);
         Assert.DoesNotContain(content.Cast<Transform>(), t => t != banner && t.name == "1" && t.gameObject.activeSelf);
@@ -302,7 +309,7 @@ public class ComponentTests : IDisposable
         scroller.RefreshScrollerContent(); // new data: the next frame builds the cells from the top again
         Frames(1);
         Assert.Equal(0, content.anchoredPosition.y);
-        Assert.Contains("0: 0", Shown(content));
+        Assert.Contains("0:", Shown(content));
         scroller.ResetCells();
         Frames(1);
         Assert.Equal(0, content.childCount);
@@ -345,6 +352,9 @@ public class ComponentTests : IDisposable
         Mouse(320, 140, true); Frames(1);
         Mouse(320, 170, true); Frames(1);
         Assert.Equal(new Vector3(380, 460, 0), picture.position); // dragged only from where it left the absorber
+        Mouse(320, 170, false); Frames(2);
+        picture.GetComponent<OneFingerGestures>().Reset();
+        Assert.Equal(new Vector3(320, 480, 0), picture.position); // back where it started, at its parent's centre
     }
 
     [Fact]

@@ -200,7 +200,14 @@ public class TextEntryTests
         Assert.Equal("Hi. Yo there", Text);
         Assert.Equal("Hi. Yo there" + Cursor.END_HACK, Kb.textToEdit.text);
         Tap("Undo Delete");
-        Assert.Equal("Hi. Yo there O", Text);
+        Assert.Equal("Hi. Yo there. O", Text);
+
+        // The first sentence has no stop before it: its own stays, and undo puts back its words.
+        Type(new string('\uF702', 20) + "\uF703");
+        Tap("Delete Sentence");
+        Assert.Equal(". Yo there. O", Text);
+        Tap("Undo Delete");
+        Assert.Equal("Hi. Yo there. O", Text);
         Harness.NoErrors();
     }
 
@@ -314,6 +321,11 @@ public class TextEntryTests
         Tap("OK");
         Assert.Equal("1C", ran);
 
+        // A length limit holds for its own prompt only.
+        Iris.SetMaxLengthForSingleInput(2);
+        Show(() => Iris.ShowSingleInput("T", "L", "", "Save", s => ran += "[" + s + "]"));
+        Type("abc");
+        Tap("Save");
         Show(() => Iris.ShowSingleInput("T", "L", "start", "Save", s => ran += "[" + s + "]"));
         Type("!");
         Tap("Save");
@@ -323,7 +335,7 @@ public class TextEntryTests
         Harness.Steps(2);
         Type("me");
         Tap("OK");
-        Assert.Equal("1C[start!](pw,me)", ran);
+        Assert.Equal("1C[ab][start!](pw,me)", ran);
         Harness.NoErrors();
     }
 
