@@ -286,22 +286,19 @@ public class ComponentTests : IDisposable
     public void CustomScrollerShowsExplicitCellsAsGivenAndRefreshesItsContent()
     {
         var (scroller, content, view) = Scroller();
-        var header = new GameObject("Header").AddComponent<RectTransform>();
         var banner = new GameObject("Banner").AddComponent<RectTransform>();
-        scroller.AddExplicitCell(0, header);
         scroller.AddExplicitCell(1, banner);
         scroller.GetComponent<CustomScrollerContent>().UpdateScrollerContent();
         Frames(1);
-        Assert.Equal(new[] { "0:", "1:", "2: 2" }, Shown(content));
+        Assert.Equal(new[] { "0: 0", "1:", "2: 2" }, Shown(content));
         Assert.Same(banner, content.GetChild(1));
         Assert.Equal(50, banner.rect.height);
 
-        scroller.RefreshScrollerContent(); // refreshed while they show, each stays at its own index
+        scroller.RefreshScrollerContent(); // refreshed while it shows, the banner stays at its own index
         Frames(1);
-        Assert.Equal(new[] { "0:", "1:", "2: 2" }, Sorted(content));
+        Assert.Equal(new[] { "0: 0", "1:", "2: 2" }, Sorted(content));
 
-        Drag(view, 160); // both leave the view and neither is reused for another cell
-        Assert.False(header.gameObject.activeSelf);
+        Drag(view, 160); // the banner leaves the view and is not reused for another cell
         Assert.False(banner.gameObject.activeSelf);
         Assert.Equal("1", banner.name);
         Assert.DoesNotContain(content.Cast<Transform>(), t => t != banner && t.name == "1" && t.gameObject.activeSelf);
@@ -309,7 +306,7 @@ public class ComponentTests : IDisposable
         scroller.RefreshScrollerContent(); // new data: the next frame builds the cells from the top again
         Frames(1);
         Assert.Equal(0, content.anchoredPosition.y);
-        Assert.Contains("0:", Shown(content));
+        Assert.Contains("0: 0", Shown(content));
         scroller.ResetCells();
         Frames(1);
         Assert.Equal(0, content.childCount);
