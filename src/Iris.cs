@@ -55,7 +55,7 @@ public class Iris : MonoBehaviour {
     private static TextEntryBox activeBoxBeforeAlert = null;
     private static int charIndexBeforeAlert = 0;
 
-    private static int maxLength0 = -1;
+    private static int singleInputMaxLength = -1;
 
     private const int MESSAGE = 0;
     private const int SINGLE  = 1;
@@ -196,7 +196,7 @@ public class Iris : MonoBehaviour {
     //Single-field iris.
 
     public static void SetMaxLengthForSingleInput(int n) {
-        maxLength0 = n;
+        singleInputMaxLength = n;
     }
 
     //Changes the title before the message is shown.
@@ -301,8 +301,8 @@ public class Iris : MonoBehaviour {
 
         // -1 means no limit was requested, so the entry box keeps its current maxLength. Hide
         // resets the value to -1 and the box to no limit, so a limit applies to one prompt only.
-        if(maxLength0 != -1) {
-            singleton.defaultSingleTextBox.maxLength = maxLength0;
+        if(singleInputMaxLength != -1) {
+            singleton.defaultSingleTextBox.maxLength = singleInputMaxLength;
         }
 
         type = SINGLE;
@@ -348,8 +348,8 @@ public class Iris : MonoBehaviour {
         if(Keyboard.singleton != null) { activeBoxBeforeAlert = Keyboard.singleton.textEntryBox; }
         singleton.defaultSingleTextBox.DelayedGainFocus(true);
 
-        if(maxLength0 != -1) {
-            singleton.defaultSingleTextBox.maxLength = maxLength0;
+        if(singleInputMaxLength != -1) {
+            singleton.defaultSingleTextBox.maxLength = singleInputMaxLength;
         }
 
         type = SINGLE;
@@ -451,10 +451,10 @@ public class Iris : MonoBehaviour {
             reloadSceneOnNextAlertClose = false;
         }
 
-        if(maxLength0 != -1) {
+        if(singleInputMaxLength != -1) {
             defaultSingleTextBox.maxLength = 0;
         }
-        maxLength0 = -1;
+        singleInputMaxLength = -1;
 
         //Put keyboard back to how it was before the alert was shown.
         if(activeBoxBeforeAlert != null) {
