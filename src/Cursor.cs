@@ -307,7 +307,7 @@ public class Cursor : MonoBehaviour {
         ShowCursor();
 
         // find the closest line and the closest character
-        var local = ((RectTransform)keyboard.textToEdit.rectTransform)
+        var local = keyboard.textToEdit.rectTransform
           .InverseTransformPoint(mousePos);
 
         if (!keyboard.deleteWordButton.active ||
@@ -416,7 +416,7 @@ public class Cursor : MonoBehaviour {
       return;
     }
 
-    var local = ((RectTransform)keyboard.textToEdit.rectTransform)
+    var local = keyboard.textToEdit.rectTransform
       .InverseTransformPoint(transform.position);
     // Shifts by one first-line height per step; +1 moves up, since local y points up.
     local = local + new Vector3(

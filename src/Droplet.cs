@@ -23,7 +23,7 @@ public class Droplet : MonoBehaviour {
     transform.position = initialLocation + (Input.mousePosition - mouse0);
 
     // Removing half of dropletOffset looks up the point midway between the handle and the caret.
-    var local = ((RectTransform)keyboard.textToEdit.rectTransform)
+    var local = keyboard.textToEdit.rectTransform
       .InverseTransformPoint(transform.position) - 
         Cursor.dropletOffset / 2;
     keyboard.cursor.lastCharIndex = keyboard.cursor.FindCharIndex(local);

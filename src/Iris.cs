@@ -109,7 +109,7 @@ public class Iris : MonoBehaviour {
 
     //Sets height of Iris to height of the contents.
     void LateUpdate() {
-        var parentRect = (RectTransform) this.transform.parent.GetComponent<RectTransform>();
+        var parentRect = this.transform.parent.GetComponent<RectTransform>();
 
         // The line count comes from the text's laid-out info, which is only filled in after the
         // text has been laid out, so sizing runs in LateUpdate rather than when the message is
