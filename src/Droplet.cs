@@ -6,13 +6,13 @@ using UnityEngine;
 public class Droplet : MonoBehaviour {
   public Keyboard keyboard;
   Vector3 initialLocation;
-  Vector3 mouse0;
+  Vector3 initialMousePosition;
   public bool isBeingDragged;
 
   public void BeginDrag() {
     Util.Log("BeginDrag: " + Input.mousePosition);
     initialLocation = transform.position;
-    mouse0 = Input.mousePosition;
+    initialMousePosition = Input.mousePosition;
     isBeingDragged = true;
   }
 
@@ -20,7 +20,7 @@ public class Droplet : MonoBehaviour {
     if (Util.GetAlpha(gameObject) == 0) {
       return;
     }
-    transform.position = initialLocation + (Input.mousePosition - mouse0);
+    transform.position = initialLocation + (Input.mousePosition - initialMousePosition);
 
     // Removing half of dropletOffset looks up the point midway between the handle and the caret.
     var local = keyboard.textToEdit.rectTransform
