@@ -21,7 +21,7 @@ public class CustomScroller : MonoBehaviour
     private float totalSize = 0;
     private int numCells = 0;
     private bool cellsCreated = false;
-    private float contentOffset0 = 0;
+    private float initialContentOffset = 0;
     private bool mouseWasDown = false;
     public static bool mouseWasDragged = false;
     private Vector3 mouseDownPos;
@@ -90,7 +90,7 @@ public class CustomScroller : MonoBehaviour
             Util.Log("INTIAL SCROLLER CONTENT SIZE: " + totalSize);
         }
          
-        contentOffset0 = 0;
+        initialContentOffset = 0;
 
         snapBackToTop = snapBackToBottom = snapBackToLeft = snapBackToRight = false;
 
@@ -403,7 +403,7 @@ public class CustomScroller : MonoBehaviour
         if (cellsCreated)
             return;  // catches the rare case when cells were created before content made of the right size
         CreateInitialCells();
-        contentOffset0 = scrollContent.offsetMax.y;
+        initialContentOffset = scrollContent.offsetMax.y;
         cellsCreated = true;
     }
 }
