@@ -6,7 +6,7 @@ public class OneFingerGestures : MonoBehaviour
 	private bool initialPositionSet = false;
 	private Vector2 fingerOne0 = Vector2.zero;
     private RectTransform rt;
-    private Vector2 originalCenterInCanvas0;
+    private Vector2 originalCenterInCanvas;
 
     void Start(){
 		rt = GetComponent<RectTransform>();
@@ -38,10 +38,10 @@ public class OneFingerGestures : MonoBehaviour
             if (fingerOne0 == Vector2.zero) { // just tapped
                 fingerOne0 = Input.mousePosition;
                 Vector2 canvasTap = fingerOne0;
-                originalCenterInCanvas0 = RectUtil.NormalizedPositionInRect(rt, canvasTap, false);
+                originalCenterInCanvas = RectUtil.NormalizedPositionInRect(rt, canvasTap, false);
             }
             Vector2 tap1 = Input.mousePosition;
-            Vector2 c1 = RectUtil.NormalizedPositionInRectToGlobalLocation(rt, originalCenterInCanvas0);
+            Vector2 c1 = RectUtil.NormalizedPositionInRectToGlobalLocation(rt, originalCenterInCanvas);
             // Moves the rect so the point first tapped, e.g. 30% across, stays under the finger.
             rt.position -= (Vector3)(c1 - tap1);
         } else {

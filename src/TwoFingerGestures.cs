@@ -21,7 +21,7 @@ public class TwoFingerGestures : MonoBehaviour {
   Vector2 fingerTwo0 = Vector2.zero;
   Vector3 scale0;
 
-  Vector2 originalCenterInCanvas0;
+  Vector2 originalCenterInCanvas;
   Quaternion originalAngle;
 
   void Start() {
@@ -68,7 +68,7 @@ public class TwoFingerGestures : MonoBehaviour {
         fingerTwo0 = fingerTwo.position;
 
         Vector2 originalCenter = (fingerOne0 + fingerTwo0) / 2;
-        originalCenterInCanvas0 =
+        originalCenterInCanvas =
           RectUtil.NormalizedPositionInRect(
               rt, 
               originalCenter,
@@ -125,12 +125,12 @@ public class TwoFingerGestures : MonoBehaviour {
           rt.localScale.y * ymul,
           rt.localScale.z);
 
-      // now move the image such that the originalCenterInCanvas0 
+      // now move the image such that the originalCenterInCanvas 
       // has moved to currentCenterInCanvas
       var newCenter =
         (Vector3)RectUtil.NormalizedPositionInRectToGlobalLocation(
             rt,
-            originalCenterInCanvas0);
+            originalCenterInCanvas);
 
       rt.position -= newCenter - center;
     }
