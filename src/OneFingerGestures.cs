@@ -4,7 +4,7 @@ public class OneFingerGestures : MonoBehaviour
 {
 	private Vector2 initialPosition = Vector2.zero;
 	private bool initialPositionSet = false;
-	private Vector2 fingerOne0 = Vector2.zero;
+	private Vector2 fingerOneStart = Vector2.zero;
     private RectTransform rt;
     private Vector2 originalCenterInCanvas;
 
@@ -35,9 +35,9 @@ public class OneFingerGestures : MonoBehaviour
 
         if (EventUtil.mouseDown())
         {
-            if (fingerOne0 == Vector2.zero) { // just tapped
-                fingerOne0 = Input.mousePosition;
-                Vector2 canvasTap = fingerOne0;
+            if (fingerOneStart == Vector2.zero) { // just tapped
+                fingerOneStart = Input.mousePosition;
+                Vector2 canvasTap = fingerOneStart;
                 originalCenterInCanvas = RectUtil.NormalizedPositionInRect(rt, canvasTap, false);
             }
             Vector2 tap1 = Input.mousePosition;
@@ -46,8 +46,8 @@ public class OneFingerGestures : MonoBehaviour
             rt.position -= (Vector3)(c1 - tap1);
         } else {
             // reset
-            if (fingerOne0 != Vector2.zero) { 
-                fingerOne0 = Vector2.zero;
+            if (fingerOneStart != Vector2.zero) { 
+                fingerOneStart = Vector2.zero;
             }
         }
         InputAbsorber.inputAbsorbed = false;
@@ -55,6 +55,6 @@ public class OneFingerGestures : MonoBehaviour
 
     public void Reset(){
 		rt.localPosition = initialPosition;
-		fingerOne0 = Vector2.zero;
+		fingerOneStart = Vector2.zero;
 	}
 }

@@ -17,8 +17,8 @@ public class TwoFingerGestures : MonoBehaviour {
   Vector2 initialPosition = Vector2.zero;
 
   RectTransform rt;
-  Vector2 fingerOne0 = Vector2.zero;
-  Vector2 fingerTwo0 = Vector2.zero;
+  Vector2 fingerOneStart = Vector2.zero;
+  Vector2 fingerTwoStart = Vector2.zero;
   Vector3 scale0;
 
   Vector2 originalCenterInCanvas;
@@ -61,13 +61,13 @@ public class TwoFingerGestures : MonoBehaviour {
       Touch fingerOne = Input.GetTouch(0);
       Touch fingerTwo = Input.GetTouch(1);
       
-      // A zero fingerOne0 means no gesture is in progress. The first two-touch frame records the
+      // A zero fingerOneStart means no gesture is in progress. The first two-touch frame records the
       // starting positions, midpoint and rotation.
-      if (fingerOne0 == Vector2.zero) {
-        fingerOne0 = fingerOne.position;
-        fingerTwo0 = fingerTwo.position;
+      if (fingerOneStart == Vector2.zero) {
+        fingerOneStart = fingerOne.position;
+        fingerTwoStart = fingerTwo.position;
 
-        Vector2 originalCenter = (fingerOne0 + fingerTwo0) / 2;
+        Vector2 originalCenter = (fingerOneStart + fingerTwoStart) / 2;
         originalCenterInCanvas =
           RectUtil.NormalizedPositionInRect(
               rt, 
@@ -78,7 +78,7 @@ public class TwoFingerGestures : MonoBehaviour {
       }
 
       if (canRotate) {
-        Vector2 originalVector = fingerTwo0 - fingerOne0;
+        Vector2 originalVector = fingerTwoStart - fingerOneStart;
         Vector2 currentVector = fingerTwo.position - fingerOne.position;
         Vector3 eulerAngles = new Vector3(
             0,
@@ -89,7 +89,7 @@ public class TwoFingerGestures : MonoBehaviour {
           originalAngle * Quaternion.Euler(eulerAngles);
       }
       
-      float d = (fingerOne0 - fingerTwo0).magnitude;
+      float d = (fingerOneStart - fingerTwoStart).magnitude;
       float d2 = (fingerOne.position - fingerTwo.position).magnitude;
 
       var center = (Vector3)(fingerOne.position + fingerTwo.position) / 2;
@@ -134,9 +134,9 @@ public class TwoFingerGestures : MonoBehaviour {
 
       rt.position -= newCenter - center;
     }
-    else if (fingerOne0 != Vector2.zero) {
+    else if (fingerOneStart != Vector2.zero) {
       // fingers lifted
-      fingerOne0 = Vector2.zero;
+      fingerOneStart = Vector2.zero;
       // Lifting a finger keeps the result as the base for the next pinch.
       scale0 = rt.localScale;
     }
@@ -150,7 +150,7 @@ public class TwoFingerGestures : MonoBehaviour {
     rt.localPosition = initialPosition;
     rt.localRotation = originalAngle;
     initialScale = Vector3.zero;
-    fingerOne0 = Vector2.zero;
-    fingerTwo0 = Vector2.zero;
+    fingerOneStart = Vector2.zero;
+    fingerTwoStart = Vector2.zero;
   }
 }
