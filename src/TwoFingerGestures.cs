@@ -19,7 +19,7 @@ public class TwoFingerGestures : MonoBehaviour {
   RectTransform rt;
   Vector2 fingerOneStart = Vector2.zero;
   Vector2 fingerTwoStart = Vector2.zero;
-  Vector3 scale0;
+  Vector3 startScale;
 
   Vector2 originalCenterInCanvas;
   Quaternion originalAngle;
@@ -36,7 +36,7 @@ public class TwoFingerGestures : MonoBehaviour {
     // Vector3.zero means "not captured yet". Reset sets it back so the resting scale and position
     // are captured again.
     if (initialScale == Vector3.zero) {
-      initialScale = scale0 = rt.localScale;
+      initialScale = startScale = rt.localScale;
 
       initialPosition = rt.localPosition;
     }
@@ -95,7 +95,7 @@ public class TwoFingerGestures : MonoBehaviour {
       var center = (Vector3)(fingerOne.position + fingerTwo.position) / 2;
 
       // Example: fingers moving from 100 to 150 apart with zoomSpeed 2 give 1.5² = 2.25 times
-      // scale0.
+      // startScale.
       float f = d2 / d;
       f = Mathf.Pow(f, zoomSpeed);
 
@@ -104,7 +104,7 @@ public class TwoFingerGestures : MonoBehaviour {
       float xmul = (rt.localScale.x < 0) ? -1 : 1;
       float ymul = (rt.localScale.y < 0) ? -1 : 1;
 
-      rt.localScale = new Vector3(scale0.x * f, Mathf.Abs(scale0.y) * f, scale0.z * f);
+      rt.localScale = new Vector3(startScale.x * f, Mathf.Abs(startScale.y) * f, startScale.z * f);
       if (rt.localScale.x < 0) {
         rt.localScale = new Vector3(
           -rt.localScale.x,
@@ -138,7 +138,7 @@ public class TwoFingerGestures : MonoBehaviour {
       // fingers lifted
       fingerOneStart = Vector2.zero;
       // Lifting a finger keeps the result as the base for the next pinch.
-      scale0 = rt.localScale;
+      startScale = rt.localScale;
     }
   }
 
