@@ -37,8 +37,7 @@ public class OneFingerGestures : MonoBehaviour
         {
             if (fingerOneStart == Vector2.zero) { // just tapped
                 fingerOneStart = Input.mousePosition;
-                Vector2 canvasTap = fingerOneStart;
-                originalCenterInCanvas = RectUtil.NormalizedPositionInRect(rt, canvasTap, false);
+                originalCenterInCanvas = RectUtil.NormalizedPositionInRect(rt, fingerOneStart, false);
             }
             Vector2 tap1 = Input.mousePosition;
             Vector2 c1 = RectUtil.NormalizedPositionInRectToGlobalLocation(rt, originalCenterInCanvas);
