@@ -39,10 +39,10 @@ public class OneFingerGestures : MonoBehaviour
                 fingerOneStart = Input.mousePosition;
                 originalCenterInCanvas = RectUtil.NormalizedPositionInRect(rt, fingerOneStart, false);
             }
-            Vector2 tap1 = Input.mousePosition;
-            Vector2 c1 = RectUtil.NormalizedPositionInRectToGlobalLocation(rt, originalCenterInCanvas);
+            Vector2 currentTap = Input.mousePosition;
+            Vector2 newCenter = RectUtil.NormalizedPositionInRectToGlobalLocation(rt, originalCenterInCanvas);
             // Moves the rect so the point first tapped, e.g. 30% across, stays under the finger.
-            rt.position -= (Vector3)(c1 - tap1);
+            rt.position -= (Vector3)(newCenter - currentTap);
         } else {
             // reset
             if (fingerOneStart != Vector2.zero) { 
