@@ -63,8 +63,7 @@ public class SlidableDown : MonoBehaviour {
           // see if it dragged over halfway, in which case close it
           if (rt.rect.height + rt.offsetMin.y < rt.rect.height / 2) {
             Util.Log("CLOSE");
-            var ht = rt.rect.height;
-            RectUtil.SetOffsetMinY(gameObject, -ht);
+            RectUtil.SetOffsetMinY(gameObject, -rt.rect.height);
 
             if (aboveRT != null) {
               aboveRT.offsetMin = new Vector2(aboveRT.offsetMin.x, 0);
@@ -110,8 +109,7 @@ public class SlidableDown : MonoBehaviour {
       if (mouseIsDown && mouseWasDragged && !isHidden) {
         // see if the mouse is above from where it was in its original position
         // if so, move this downward with it so it is seamless
-        float rtToMove = rt.rect.y + rt.rect.height;
-        Vector3 worldPoint = transform.TransformPoint(0, rtToMove, 0);
+        Vector3 worldPoint = transform.TransformPoint(0, rt.rect.y + rt.rect.height, 0);
         float mouseDeltaY = Input.mousePosition.y - worldPoint.y;
 
         if (Input.mousePosition.y < lastMouseY &&
