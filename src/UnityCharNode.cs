@@ -74,18 +74,18 @@ public class UnityCharNode {
 	}
 	
 	public char predictNextChar(string input) {
-		double[] p = nextCharExpectations(input, input.Length);
+		double[] expectations = nextCharExpectations(input, input.Length);
 		// 'X' is returned when every expectation is 0.
-		char cr = 'X';
-		double ce = 0;
+		char bestChar = 'X';
+		double bestExpectation = 0;
 		for(int i=0;i<numChars;i++) {
-			if(p[i]>ce) {
-				ce=p[i];
-				cr=chars[i];
+			if(expectations[i]>bestExpectation) {
+				bestExpectation=expectations[i];
+				bestChar=chars[i];
 			}
 		}
 		
-		return cr;
+		return bestChar;
 	}
 
 	/// <summary>
