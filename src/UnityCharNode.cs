@@ -93,20 +93,20 @@ public class UnityCharNode {
 	/// indices, then each child's subtree depth-first in that order. Indices must be below 95.
 	/// </summary>
 	public void readExpectationsFromMessage(Message m) {
-		int c = m.readByte();
+		int numExpectations = m.readByte();
 		loadedExpectations = new int[numChars];
-		for(int i=0;i<c;i++) {
-			int n = m.readByte();
-			loadedExpectations[n]=m.readByte();
+		for(int i=0;i<numExpectations;i++) {
+			int charIndex = m.readByte();
+			loadedExpectations[charIndex]=m.readByte();
 		}
-		int cc = m.readByte();
-		if(cc>0) {
-			int[] indices = new int[cc];
-			for(int i=0;i<cc;i++) {
+		int numChildren = m.readByte();
+		if(numChildren>0) {
+			int[] indices = new int[numChildren];
+			for(int i=0;i<numChildren;i++) {
 				int index = indices[i] = m.readByte();
 				children[index]=new UnityCharNode(this);
 			}
-			for(int i=0;i<cc;i++) {
+			for(int i=0;i<numChildren;i++) {
 				int index = indices[i];
 				children[index].readExpectationsFromMessage(m);
 			}
