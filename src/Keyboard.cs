@@ -118,8 +118,8 @@ public class Keyboard : MonoBehaviour
 		emojiRect.localPosition = keyboardRect.localPosition;
 
 		//initialize char accents
-		string[] accents1 = {"aáâäàã", "AÁÂÄÀÃ", "eéêëè", "EÉÊËÈ", "iíîïì", "IÍÎÏÌ", "oóôöòõ", "OÓÔÖÒÕ", "uúûüù", "UÚÛÜÙ", "yý", "YÝ", "nñ", "NÑ", "cç", "CÇ"};
-		foreach (string accentString in accents1) {
+		string[] accentStrings = {"aáâäàã", "AÁÂÄÀÃ", "eéêëè", "EÉÊËÈ", "iíîïì", "IÍÎÏÌ", "oóôöòõ", "OÓÔÖÒÕ", "uúûüù", "UÚÛÜÙ", "yý", "YÝ", "nñ", "NÑ", "cç", "CÇ"};
+		foreach (string accentString in accentStrings) {
 			accents.Add(accentString[0]+"", accentString);
 		}
 
