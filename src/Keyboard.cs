@@ -151,7 +151,7 @@ public class Keyboard : MonoBehaviour
 		spriteBasedKeys.Clear();
 
 		RectTransform keyboardRect = (RectTransform) transform;
-		bool spaceBarDone = false;
+		bool onSpaceBarRow = false;
 
 		//loop through the rows
 		for (int j=0; j<numRows; j++)
@@ -185,7 +185,7 @@ public class Keyboard : MonoBehaviour
 				}
 
 				keys = Emojify.emojify(keys);
-				spaceBarDone = true;
+				onSpaceBarRow = true;
 			}
 			
 			float keyWidth = keyboardRect.rect.width*1f/numKeys;
@@ -283,7 +283,7 @@ public class Keyboard : MonoBehaviour
 					// Only one space bar is ever built. It survives page switches because it is
 					// kept in neither key list, so DisplayStandardKeyboard never destroys it.
 					if (spacebar == null) {
-						if (spaceBarDone && i == 4) {
+						if (onSpaceBarRow && i == 4) {
 							//create space bar
 							GameObject go = Instantiate(keySpecialPrefab);
 							Image img = go.gameObject.transform.GetChild(0).GetComponent<Image>();
@@ -312,7 +312,7 @@ public class Keyboard : MonoBehaviour
 					}
 
 					//create text based key
-					if (spaceBarDone && i == 4) {
+					if (onSpaceBarRow && i == 4) {
 						// The symbols page (2) has no blank slots, so the space bar is hidden
 						// there. Its blank keys still get built as text keys.
 						spacebar.SetActive(keyboardNum != 2);
