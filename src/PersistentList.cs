@@ -8,7 +8,7 @@ public class PersistentList {
 	/// many strings.
 	/// </summary>
 	public static List<string> ReturnList(string keyName) {
-		byte [] data = FileUtil0.ReadFileBytes(Application.persistentDataPath + "/list_" + keyName);
+		byte [] data = FileUtil.ReadFileBytes(Application.persistentDataPath + "/list_" + keyName);
 		if (data == null) return new List<string>();
 		
 		Message m = new Message(data);
@@ -32,7 +32,7 @@ public class PersistentList {
 			m.writeString(strings[i]);
 		}
 		
-		FileUtil0.WriteFileBytes(Application.persistentDataPath + "/list_" + keyName, m.returnBytes());
+		FileUtil.WriteFileBytes(Application.persistentDataPath + "/list_" + keyName, m.returnBytes());
 	}
 
 }

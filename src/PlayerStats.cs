@@ -10,8 +10,8 @@ public static class PlayerStats {
 	public static void Load() {
 		// The list is replaced by what the file holds; a missing file leaves it empty.
 		preflopActions.Clear();
-		if (FileUtil0.Exists(Application.persistentDataPath + "/preflop_actions")) {
-			Message m = new Message(FileUtil0.ReadFileBytes(Application.persistentDataPath + "/preflop_actions"));
+		if (FileUtil.Exists(Application.persistentDataPath + "/preflop_actions")) {
+			Message m = new Message(FileUtil.ReadFileBytes(Application.persistentDataPath + "/preflop_actions"));
 			int actionsCount = m.read4Bytes();
 			Util.Log("USER LOADED PLAYER ACTIONS: " + actionsCount);
 			for (int i = 0; i < actionsCount; i++) {
@@ -28,7 +28,7 @@ public static class PlayerStats {
 			m.writeString(preflopActions[i]);
 		}
 		byte[] bytes = m.returnBytes();
-		FileUtil0.WriteFileBytes(Application.persistentDataPath + "/preflop_actions", bytes);
+		FileUtil.WriteFileBytes(Application.persistentDataPath + "/preflop_actions", bytes);
 	}
 
 	public static void UpdateStats(string preflopActionsForHand) {

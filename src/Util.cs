@@ -137,7 +137,7 @@ public class Util {
 	public static Sprite LoadSpriteFromFile(string file, Texture2D texture) { 
 		// The path is relative to persistentDataPath. LoadImage resizes the texture to the image,
 		// so the rect uses the loaded size. The pivot is bottom-left at 100 pixels per unit.
-		byte[] fileData = FileUtil0.ReadFileBytes(Application.persistentDataPath+"/"+file);
+		byte[] fileData = FileUtil.ReadFileBytes(Application.persistentDataPath+"/"+file);
 		Log("LOADING SPRITE FROM FILE: "+Application.persistentDataPath+"/"+file);
 		texture.LoadImage(fileData);
 		

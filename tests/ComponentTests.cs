@@ -632,19 +632,19 @@ public class ComponentTests : IDisposable
     public void FileUtilReplacesFilesKeepingABackupAndListsNames()
     {
         string dir = Path.Combine(Application.persistentDataPath, "saves");
-        FileUtil0.EnsureDirectory(dir);
+        FileUtil.EnsureDirectory(dir);
         string file = dir + "/hand";
-        Assert.Null(FileUtil0.ReadFileBytes(file));
-        FileUtil0.WriteFileBytes(file, new byte[] { 1 });
-        FileUtil0.WriteFileBytes(file, new byte[] { 2, 3 });
-        Assert.Equal(new byte[] { 2, 3 }, FileUtil0.ReadFileBytes(file));
-        Assert.Equal(new byte[] { 1 }, FileUtil0.ReadFileBytes(file + ".bak"));
-        FileUtil0.EnsureDirectory(dir + "/old");
-        FileUtil0.WriteFileBytes(dir + "/old/hand", new byte[] { 4 });
-        FileUtil0.CopyDirectory(dir, dir + "2", true);
-        Assert.Equal(new[] { "hand", "hand.bak" }, FileUtil0.FilesInPath(dir + "2").OrderBy(s => s));
-        Assert.Equal(new[] { "old" }, FileUtil0.DirectoriesInPath(dir + "2"));
-        Assert.Equal(new byte[] { 4 }, FileUtil0.ReadFileBytes(dir + "2/old/hand"));
+        Assert.Null(FileUtil.ReadFileBytes(file));
+        FileUtil.WriteFileBytes(file, new byte[] { 1 });
+        FileUtil.WriteFileBytes(file, new byte[] { 2, 3 });
+        Assert.Equal(new byte[] { 2, 3 }, FileUtil.ReadFileBytes(file));
+        Assert.Equal(new byte[] { 1 }, FileUtil.ReadFileBytes(file + ".bak"));
+        FileUtil.EnsureDirectory(dir + "/old");
+        FileUtil.WriteFileBytes(dir + "/old/hand", new byte[] { 4 });
+        FileUtil.CopyDirectory(dir, dir + "2", true);
+        Assert.Equal(new[] { "hand", "hand.bak" }, FileUtil.FilesInPath(dir + "2").OrderBy(s => s));
+        Assert.Equal(new[] { "old" }, FileUtil.DirectoriesInPath(dir + "2"));
+        Assert.Equal(new byte[] { 4 }, FileUtil.ReadFileBytes(dir + "2/old/hand"));
     }
 
     [Fact]

@@ -4,7 +4,7 @@ using System.IO;
 /// <summary>
 /// Static helpers over System.IO; paths are used as given, with no normalisation.
 /// </summary>
-public class FileUtil0 {
+public class FileUtil {
 	
 	/// <summary>
 	/// Copies files at this level, then recurses into subfolders only when copySubDirs is set; an
