@@ -17,7 +17,7 @@ public class CryptoUtil {
 	/// <summary>
 	/// Next value of this instance's stream, in [0, 1).
 	/// </summary>
-	public double random0() {
+	public double nextDouble() {
 		lock (generator) {
 			return generator.NextDouble();
 		}

@@ -190,7 +190,7 @@ public class Game : MonoBehaviour {
 		}
 
 		// The first dealer is a random seat in 0 to 5, and it moves on at each new hand.
-		dealerIndex = (int)((random.random0()) * MAX_PLAYERS);
+		dealerIndex = (int)((random.nextDouble()) * MAX_PLAYERS);
 		dummyAnimator = gameObject.AddComponent<CustomAnimator>();
 
 		if(Game.pop == null) {

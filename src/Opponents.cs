@@ -58,9 +58,9 @@ public static int RandomOpponentIndex()
 {
 	if (Game.tableNum == 0)
 	{
-		// random0 is used as a fraction below 1 so that the product stays inside the array. For
+		// nextDouble is used as a fraction below 1 so that the product stays inside the array. For
 		// example, 0.99 * 6 cats truncates to index 5.
-		return (int) (Game.random.random0() * singleton.cats.Length);
+		return (int) (Game.random.nextDouble() * singleton.cats.Length);
 	}
 
 	if (Game.tableNum == 1)
@@ -90,7 +90,7 @@ public static int RandomOpponentIndex()
 			choices.Add(accum + i);
 		}
 
-		int r = (int) (Game.random.random0() * choices.Count);
+		int r = (int) (Game.random.nextDouble() * choices.Count);
 		return choices[r];
 
 	}
@@ -126,7 +126,7 @@ public static int RandomOpponentIndex()
 			choices.Add(accum + i);
 		}
 
-		int r = (int) (Game.random.random0() * choices.Count);
+		int r = (int) (Game.random.nextDouble() * choices.Count);
 		return choices[r];
 
 	}
@@ -149,7 +149,7 @@ public static int RandomOpponentIndex()
 			choices.Add(accum + i);
 		}
 
-		int r = (int) (Game.random.random0() * choices.Count);
+		int r = (int) (Game.random.nextDouble() * choices.Count);
 		return (choices[r]);
 	}
 
@@ -178,7 +178,7 @@ public static int RandomOpponentIndex()
 			choices.Add(accum + i);
 		}
 
-		int r = (int) (Game.random.random0() * choices.Count);
+		int r = (int) (Game.random.nextDouble() * choices.Count);
 		return (choices[r]);
 	}
 
@@ -235,7 +235,7 @@ public static int RandomOpponentIndex()
 			}
 		}
 
-		int r = (int) (Game.random.random0() * choices.Count);
+		int r = (int) (Game.random.nextDouble() * choices.Count);
 		return (choices[r]);
 	}
 
@@ -257,7 +257,7 @@ public static int RandomOpponentIndex()
 			choices.Add(accum + i);
 		}
 
-		int r = (int) (Game.random.random0() * choices.Count);
+		int r = (int) (Game.random.nextDouble() * choices.Count);
 		return (choices[r]);
 	}
 
@@ -279,7 +279,7 @@ public static int RandomOpponentIndex()
 			choices.Add(accum + i);
 		}
 
-		int r = (int) (Game.random.random0() * choices.Count);
+		int r = (int) (Game.random.nextDouble() * choices.Count);
 		return choices[r];
 	}
 
