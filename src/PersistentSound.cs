@@ -43,7 +43,7 @@ public class PersistentSound : MonoBehaviour
     	if (singleton != null) singleton.clickRelease.Play();
     }
 
-    public IEnumerator OpenScene0() 
+    public IEnumerator OpenSceneRoutine() 
     {
         // The open sound plays 0.25 s after the scene switch.
         yield return new WaitForSeconds(0.25f);
@@ -53,7 +53,7 @@ public class PersistentSound : MonoBehaviour
     public static void OpenScene()
     {
     	if (singleton == null) return;
-        singleton.StartCoroutine(singleton.OpenScene0());
+        singleton.StartCoroutine(singleton.OpenSceneRoutine());
     	
     }
 
