@@ -60,10 +60,10 @@ public class Util {
 	/// registering twice fires the action twice.
 	/// </summary>
 	public static void AddEventTriggerListener(GameObject g, EventTriggerType eventType, CustomActionVoid action) {
-		EventTrigger trigger = (EventTrigger)g.GetComponent<EventTrigger>();
+		EventTrigger trigger = g.GetComponent<EventTrigger>();
 		
 		if (trigger == null) { 
-			trigger = (EventTrigger)g.AddComponent<EventTrigger>(); 
+			trigger = g.AddComponent<EventTrigger>(); 
 		} 
 		EventTrigger.Entry entry = new EventTrigger.Entry(); 
 		
@@ -81,10 +81,10 @@ public class Util {
 	/// arg is captured now and passed unchanged on every firing.
 	/// </summary>
 	public static void AddEventTriggerListener(GameObject g, EventTriggerType eventType, CustomActionInt action, int arg) {
-		EventTrigger trigger = (EventTrigger)g.GetComponent<EventTrigger>();
+		EventTrigger trigger = g.GetComponent<EventTrigger>();
 		
 		if (trigger == null) { 
-			trigger = (EventTrigger)g.AddComponent<EventTrigger>(); 
+			trigger = g.AddComponent<EventTrigger>(); 
 		} 
 		EventTrigger.Entry entry = new EventTrigger.Entry(); 
 		
@@ -99,10 +99,10 @@ public class Util {
 	}
 
 	public static void AddEventTriggerListener(GameObject g, EventTriggerType eventType, CustomActionBool action, bool arg) {
-		EventTrigger trigger = (EventTrigger)g.GetComponent<EventTrigger>();
+		EventTrigger trigger = g.GetComponent<EventTrigger>();
 		
 		if (trigger == null) { 
-			trigger = (EventTrigger)g.AddComponent<EventTrigger>(); 
+			trigger = g.AddComponent<EventTrigger>(); 
 		} 
 		EventTrigger.Entry entry = new EventTrigger.Entry(); 
 		
@@ -117,10 +117,10 @@ public class Util {
 	}
 
 	public static void AddEventTriggerListener(GameObject g, EventTriggerType eventType, CustomActionString action, string arg) {
-		EventTrigger trigger = (EventTrigger)g.GetComponent<EventTrigger>();
+		EventTrigger trigger = g.GetComponent<EventTrigger>();
 		
 		if (trigger == null) { 
-			trigger = (EventTrigger)g.AddComponent<EventTrigger>(); 
+			trigger = g.AddComponent<EventTrigger>(); 
 		} 
 		EventTrigger.Entry entry = new EventTrigger.Entry(); 
 		
