@@ -70,7 +70,7 @@ public class Util {
 		entry.eventID = eventType; 
 		entry.callback = new EventTrigger.TriggerEvent();
 		
-		entry.callback.AddListener(delegate(BaseEventData CustomActionLamba) { 
+		entry.callback.AddListener(delegate(BaseEventData eventData) { 
 			action();
 		}); 
 		
@@ -91,7 +91,7 @@ public class Util {
 		entry.eventID = eventType; 
 		entry.callback = new EventTrigger.TriggerEvent();
 		
-		entry.callback.AddListener(delegate(BaseEventData CustomActionLamba) { 
+		entry.callback.AddListener(delegate(BaseEventData eventData) { 
 			action(arg);
 		}); 
 		
@@ -109,7 +109,7 @@ public class Util {
 		entry.eventID = eventType; 
 		entry.callback = new EventTrigger.TriggerEvent();
 		
-		entry.callback.AddListener(delegate(BaseEventData CustomActionLamba) { 
+		entry.callback.AddListener(delegate(BaseEventData eventData) { 
 			action(arg);
 		}); 
 		
@@ -127,7 +127,7 @@ public class Util {
 		entry.eventID = eventType; 
 		entry.callback = new EventTrigger.TriggerEvent();
 		
-		entry.callback.AddListener(delegate(BaseEventData CustomActionLamba) { 
+		entry.callback.AddListener(delegate(BaseEventData eventData) { 
 			action(arg);
 		}); 
 		
