@@ -148,14 +148,14 @@ public class Util {
 	public static string ReturnDeviceID() {
 		// A stored id of 3 characters or fewer counts as absent. The first real id is saved, so
 		// later calls return the same value.
-		string x = PlayerPrefs.GetString("deviceID");
-		if(x!=null && x.Length>3) {
-			return x;
+		string deviceID = PlayerPrefs.GetString("deviceID");
+		if(deviceID!=null && deviceID.Length>3) {
+			return deviceID;
 		}
-		x = SystemInfo.deviceUniqueIdentifier;
-		PlayerPrefs.SetString("deviceID", x);
+		deviceID = SystemInfo.deviceUniqueIdentifier;
+		PlayerPrefs.SetString("deviceID", deviceID);
 		PlayerPrefs.Save();
-		return x;
+		return deviceID;
 	}
 
 	public static string ReturnUniqueID() {
