@@ -232,11 +232,11 @@ public class Util {
 			c.a = alpha;
 			r.material.color = c;
 		}else{
-			SpriteRenderer r2 = o.GetComponent<SpriteRenderer>();
+			SpriteRenderer sr = o.GetComponent<SpriteRenderer>();
 			if(r!=null) {
-				Color c = r2.material.color;
+				Color c = sr.material.color;
 				c.a = alpha;
-				r2.material.color = c;
+				sr.material.color = c;
 			}else{
 				Image i = o.GetComponent<Image>();
 				if(i!=null) {
