@@ -180,8 +180,7 @@ public class Util {
 		if(text==null){
 			return null;
 		}
-		byte[] data = ((TextAsset)text).bytes;
-		return data;
+		return ((TextAsset)text).bytes;
 	}
 
 	public static Message LoadResourceMessage(string name) {
