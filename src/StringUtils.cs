@@ -62,8 +62,7 @@ public class StringUtils {
 
 		if(number<100000) {
 			number/=100;
-			long a = number/10;
-			return ""+a+"."+(number%10)+"k";
+			return ""+(number/10)+"."+(number%10)+"k";
 		}
 
 		if(number<1000000) {
@@ -72,8 +71,7 @@ public class StringUtils {
 		}
 
 		number/=100000;
-		long b = number / 10;
-		return ""+b+"."+(number%10)+"M";
+		return ""+(number / 10)+"."+(number%10)+"M";
 	}
 
 	public static string addCodeSpaces(string line) {
