@@ -43,9 +43,9 @@ public class CustomAnimation
   
   public string soundName;
 
-  public CustomAnimation (string soundName0)
+  public CustomAnimation (string soundName)
     {
-    soundName = soundName0;
+    this.soundName = soundName;
     }
 
   public CustomAnimation (float durationInSeconds)
@@ -55,9 +55,9 @@ public class CustomAnimation
     elapsed = 0;
     }
   
-  public CustomAnimation (TMPro.TextMeshProUGUI gameObject0, float duration)
+  public CustomAnimation (TMPro.TextMeshProUGUI text, float duration)
     {
-    GameObject gameObject = gameObject0.gameObject;
+    GameObject gameObject = text.gameObject;
     
     this.duration = duration * SLOW_FACTOR;
     
