@@ -6,8 +6,8 @@ public class BodySizer : MonoBehaviour
   public float heightRatio = -1f;
   public float explicitHeight;
   private RectTransform rt;
-  private float lastWidth0;
-  private float lastHeight0;
+  private float lastWidth;
+  private float lastHeight;
   
   private void Start ()
     {
@@ -18,7 +18,7 @@ public class BodySizer : MonoBehaviour
     {
     if (heightRatio != -1f)
       {
-      if (rt.rect.width != lastWidth0 || rt.rect.height != lastHeight0)
+      if (rt.rect.width != lastWidth || rt.rect.height != lastHeight)
         {
         float newHeightRatio = heightRatio;
       
@@ -48,7 +48,7 @@ public class BodySizer : MonoBehaviour
       Util.Log ("SETTING RATIO: " + rt.sizeDelta.x + "\t" + rt.sizeDelta.y + "\t" + heightRatio);
       }
     
-    lastWidth0 = rt.rect.width;
-    lastHeight0 = rt.rect.height;
+    lastWidth = rt.rect.width;
+    lastHeight = rt.rect.height;
     }
   }
