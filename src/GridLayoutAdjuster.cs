@@ -7,8 +7,8 @@ public class GridLayoutAdjuster : MonoBehaviour {
 
   RectTransform rt;
 
-  float width0;
-  float height0;
+  float lastWidth;
+  float lastHeight;
 
   public void Start() {
     rt = GetComponent<RectTransform>();
@@ -17,8 +17,8 @@ public class GridLayoutAdjuster : MonoBehaviour {
   public void Update() {
     // Recomputes only on a size change. Example: width 600, margin 20, numX 4 and spacing.x 10
     // give 560/4 - 5 = 135.
-    if (width0 == rt.rect.width &&
-        height0 == rt.rect.height) {
+    if (lastWidth == rt.rect.width &&
+        lastHeight == rt.rect.height) {
       return;
     }
     
@@ -27,7 +27,7 @@ public class GridLayoutAdjuster : MonoBehaviour {
       ((rt.rect.width - margin * 2) / numX) - (grid.spacing.x / 2),
       ((rt.rect.height - margin * 2) / numY));
 
-    width0 = rt.rect.width;
-    height0 = rt.rect.height;
+    lastWidth = rt.rect.width;
+    lastHeight = rt.rect.height;
   }
 }
