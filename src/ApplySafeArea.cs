@@ -9,10 +9,10 @@ public class ApplySafeArea : MonoBehaviour
 
     RectTransform panel = GetComponent<RectTransform>();
 
-    float sxr = 640f / Screen.width;
-    float syr = 960f / Screen.height;
+    float scaleX = 640f / Screen.width;
+    float scaleY = 960f / Screen.height;
     
-    panel.offsetMin = new Vector2 (safeArea.x * sxr, safeArea.y * syr);
-    panel.offsetMax = new Vector2 (-(Screen.width - safeArea.xMax) * sxr, -(Screen.height - safeArea.yMax) * syr);
+    panel.offsetMin = new Vector2 (safeArea.x * scaleX, safeArea.y * scaleY);
+    panel.offsetMax = new Vector2 (-(Screen.width - safeArea.xMax) * scaleX, -(Screen.height - safeArea.yMax) * scaleY);
     }
   }
