@@ -47,7 +47,7 @@ public static class GraphicsUtil {
 	/// in each direction; for example 512x256 to 128x64.
 	/// </summary>
 	public static void DownsampleTexture4X(Texture2D source, Texture2D dest) {
-        var st = Util.now();
+        var startTime = Util.now();
 	    var sourcePixels = source.GetPixels();    
 	    var newPixels = new Color[dest.width * dest.height];
 
@@ -84,7 +84,7 @@ public static class GraphicsUtil {
 
 	    dest.SetPixels(newPixels);
 	    dest.Apply();
-        Util.Log("ELAPSED FOR DOWNSAMPLE 4X: " + (Util.now() - st));
+        Util.Log("ELAPSED FOR DOWNSAMPLE 4X: " + (Util.now() - startTime));
 	}
 	
 }
