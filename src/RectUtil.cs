@@ -123,11 +123,11 @@ public class RectUtil : MonoBehaviour
     /// <summary>
     /// y is flipped so 0 is the top edge; for example a point at the bottom gives y = 1.
     /// </summary>
-    public static Vector2 NormalizedPositionInRect(RectTransform rt1, Vector2 worldPoint, bool clamp) {
-        Rect rect = rt1.rect;
+    public static Vector2 NormalizedPositionInRect(RectTransform rt, Vector2 worldPoint, bool clamp) {
+        Rect rect = rt.rect;
 		
-        Vector3 min = rt1.TransformPoint(new Vector3(rect.x, rect.y, 0));
-        Vector3 max = rt1.TransformPoint(new Vector3(rect.x + rect.width, rect.y + rect.height, 0));
+        Vector3 min = rt.TransformPoint(new Vector3(rect.x, rect.y, 0));
+        Vector3 max = rt.TransformPoint(new Vector3(rect.x + rect.width, rect.y + rect.height, 0));
 
 		var totalWidth = max.x - min.x;
 		var totalHeight = max.y - min.y;
@@ -144,10 +144,10 @@ public class RectUtil : MonoBehaviour
     /// <summary>
     /// Inverse of NormalizedPositionInRect: y counts down from the top edge.
     /// </summary>
-    public static Vector2 NormalizedPositionInRectToGlobalLocation(RectTransform rt1, Vector2 normPoint) {
-        Rect rect = rt1.rect;
-        Vector3 min = rt1.TransformPoint(new Vector3(rect.x, rect.y, 0));
-        Vector3 max = rt1.TransformPoint(new Vector3(rect.x + rect.width, rect.y + rect.height, 0));
+    public static Vector2 NormalizedPositionInRectToGlobalLocation(RectTransform rt, Vector2 normPoint) {
+        Rect rect = rt.rect;
+        Vector3 min = rt.TransformPoint(new Vector3(rect.x, rect.y, 0));
+        Vector3 max = rt.TransformPoint(new Vector3(rect.x + rect.width, rect.y + rect.height, 0));
 
 		var totalWidth = max.x - min.x;
 		var totalHeight = max.y - min.y;
@@ -207,9 +207,9 @@ public class RectUtil : MonoBehaviour
         if(min0.y > max.y) return true;
         else return false;
     }
-    public static bool FullyAbove(Vector3 lowerPoint, RectTransform rt1) {
-        Rect rect = rt1.rect;
-        Vector3 max = rt1.TransformPoint(new Vector3(rect.x + rect.width, rect.y + rect.height, 0));
+    public static bool FullyAbove(Vector3 lowerPoint, RectTransform rt) {
+        Rect rect = rt.rect;
+        Vector3 max = rt.TransformPoint(new Vector3(rect.x + rect.width, rect.y + rect.height, 0));
         if(lowerPoint.y > max.y) return true;
         else return false;
     }
