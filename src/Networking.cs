@@ -50,7 +50,7 @@ public class Networking
 	/********** REQUESTS **********/
 
 	/**App Started */
-	public static void AppStarted0(Message response)
+	public static void AppStartedResponse(Message response)
 	{
 		int code = response.readByte();
 		if(code != 99)
@@ -71,11 +71,11 @@ public class Networking
 		send.writeString(Util.ReturnDeviceID());
 		send.writeString (Networking.username);
 		send.writeString (PushManager.pushToken);
-		NetworkRequest.SendMessage (new MessageCallback (AppStarted0), new ErrorCallback (IgnoredNetworkError), send, TORMEDEX_POKER_CLASH_PORT);
+		NetworkRequest.SendMessage (new MessageCallback (AppStartedResponse), new ErrorCallback (IgnoredNetworkError), send, TORMEDEX_POKER_CLASH_PORT);
 	}
 
 	/**Connect User */
-	public static void CreateUser0(Message response)
+	public static void CreateUserResponse(Message response)
 	{
 		Util.Log("a1");
 		int code = response.readByte();
@@ -119,7 +119,7 @@ public class Networking
 		send.write2Bytes (CREATE_USER);
 		send.writeString(Util.ReturnDeviceID());
 		send.writeString (username);
-		NetworkRequest.SendMessage (new MessageCallback (CreateUser0), new ErrorCallback (NetworkError), send, TORMEDEX_POKER_CLASH_PORT);
+		NetworkRequest.SendMessage (new MessageCallback (CreateUserResponse), new ErrorCallback (NetworkError), send, TORMEDEX_POKER_CLASH_PORT);
 	}
 
 	/** Generic*/
