@@ -28,7 +28,7 @@ public class Networking
 	public static bool CheckForServerError(Message response)
 	{
 		int code = response.readByte();
-		if(code != 99)
+		if(code != SUCCESS)
 		{
 			Iris.ShowMessageWithoutTitle("A server error occurred.  Please try again later.");
 			return true;
@@ -53,7 +53,7 @@ public class Networking
 	public static void AppStartedResponse(Message response)
 	{
 		int code = response.readByte();
-		if(code != 99)
+		if(code != SUCCESS)
 		{
 			//error
 			Util.Log("SILENT NETWORKING ERROR OCCURRED");
@@ -81,9 +81,9 @@ public class Networking
 		int code = response.readByte();
 		LeagueSignup.singleton.waitIndicator.RemoveWaiter ();
 		Util.Log("a2");
-		if(code != 99)
+		if(code != SUCCESS)
 		{
-			if(code == 1)
+			if(code == SPECIAL_ERROR)
 			{
 				Iris.ShowMessageWithoutTitle("This username has already been taken.  Please try another.");
 			}
