@@ -137,9 +137,9 @@ public class Networking
 		data.writeString (username);
 		data.write8Bytes (points);
 		data.write8Bytes (0);
-		byte[] b = data.returnBytes();
-		Daedalus.encrypt(b, DAEDALUS_KEY);
-		send.writeBytes(b);
+		byte[] payload = data.returnBytes();
+		Daedalus.encrypt(payload, DAEDALUS_KEY);
+		send.writeBytes(payload);
 		
 		NetworkRequest.SendMessage(new MessageCallback(IgnoredNetworkResult), new ErrorCallback(IgnoredNetworkError), send, TORMEDEX_POKER_CLASH_PORT);
 	}
