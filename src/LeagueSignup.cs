@@ -40,7 +40,7 @@ public class LeagueSignup : MonoBehaviour
         Iris.ShowMessageWithoutTitle("Unfortunately, a network error occurred.  Please try again later.");
     }
 
-    void RequestUserNames0(Message response)
+    void RequestUserNamesResponse(Message response)
     {
         Util.Log("RequestUserNames0");
 
@@ -79,7 +79,7 @@ public class LeagueSignup : MonoBehaviour
         Message m = new Message();
         m.write2Bytes(0);
 
-		NetworkRequest.SendMessage (RequestUserNames0, NetworkError, m, 20005);
+		NetworkRequest.SendMessage (RequestUserNamesResponse, NetworkError, m, 20005);
     }
     
     public void RefreshNames()
