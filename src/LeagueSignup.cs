@@ -76,10 +76,10 @@ public class LeagueSignup : MonoBehaviour
 
         refreshButton.SetActive(false);
 
-        Message m = new Message();
-        m.write2Bytes(0);
+        Message request = new Message();
+        request.write2Bytes(Networking.GENERATE_NAMES);
 
-		NetworkRequest.SendMessage (RequestUserNamesResponse, NetworkError, m, 20005);
+		NetworkRequest.SendMessage (RequestUserNamesResponse, NetworkError, request, Networking.TORMEDEX_POKER_CLASH_PORT);
     }
     
     public void RefreshNames()
