@@ -94,10 +94,10 @@ public class LeagueSignup : MonoBehaviour
     /// </summary>
     public void AcceptName()
     {
-        string name2 = Iris.RemoveEndHack(enteredUsername.text);
-        name2 = name2.Trim();
+        string username = Iris.RemoveEndHack(enteredUsername.text);
+        username = username.Trim();
         
-		if (name2.Length < 3)
+		if (username.Length < 3)
 		{
 			Iris.ShowMessageWithoutTitle("Usernames must be at least 3 characters");
 			
@@ -106,16 +106,16 @@ public class LeagueSignup : MonoBehaviour
 			return;
 		}
         
-		Networking.username = name2;
+		Networking.username = username;
 		Networking.CreateUser();
     }
 
     public void ChangeName()
     {
-        string name2 = Iris.RemoveEndHack(enteredUsername.text);
-        name2 = name2.Trim();
+        string newName = Iris.RemoveEndHack(enteredUsername.text);
+        newName = newName.Trim();
 
-        if (name2.Length < 3)
+        if (newName.Length < 3)
         {
             Iris.ShowMessageWithoutTitle("Usernames must be at least 3 characters");
 
@@ -125,9 +125,9 @@ public class LeagueSignup : MonoBehaviour
         }
 
         // Stored right away so the rankings table shows the new name while the server updates.
-        PlayerPrefs.SetString("NEW_USERNAME", name2);
+        PlayerPrefs.SetString("NEW_USERNAME", newName);
         PlayerPrefs.Save();
 
-        Networking.NameChange(name2);
+        Networking.NameChange(newName);
     }
 }
