@@ -81,7 +81,7 @@ public class LeagueRanking : MonoBehaviour
 
         leagueInfo.SetActive(false);
         waitIndicator.gameObject.SetActive(true);
-        // Shows the spinner until the first stats response; SyncStats0 removes this waiter.
+        // Shows the spinner until the first stats response; SyncStatsResponse removes this waiter.
         waitIndicator.AddWaiter();
 
         // These canvases are kept across scene loads so league state and dialogs persist while the
@@ -491,7 +491,7 @@ public class LeagueRanking : MonoBehaviour
 
     bool statsUpdatePending = false;
 
-    void SyncStats0(Message response)
+    void SyncStatsResponse(Message response)
     {
         Util.Log("UpdateStats0");
 
@@ -571,7 +571,7 @@ public class LeagueRanking : MonoBehaviour
         request.writeString(Networking.username);
         request.writeString(AppConfig.experimentVariationID);
 
-		NetworkRequest.SendMessage (SyncStats0, LeagueStatsNetworkError, request, 20005);
+		NetworkRequest.SendMessage (SyncStatsResponse, LeagueStatsNetworkError, request, 20005);
     }
 
     public void ShowLeagueSummary()
@@ -729,7 +729,7 @@ public class LeagueRanking : MonoBehaviour
         leagueSummaryCanvas.SetActive(true);
     }
 
-    public void CreateNewLeague0(Message response)
+    public void CreateNewLeagueResponse(Message response)
     {
         Util.Log("CreateNewLeague0");
 
@@ -777,7 +777,7 @@ public class LeagueRanking : MonoBehaviour
         // Sends the current league; LeagueHasPossiblyEnded0 moves it before calling here.
         request.writeString(PlayerPrefs.GetString("LEAGUE", "Amateur\nLeague Mid"));
 
-		NetworkRequest.SendMessage (CreateNewLeague0, CreateNewLeagueNetworkError, request, 20005);
+		NetworkRequest.SendMessage (CreateNewLeagueResponse, CreateNewLeagueNetworkError, request, 20005);
     }
 
     public static void ShowLeagueRanking()
