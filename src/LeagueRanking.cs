@@ -499,7 +499,7 @@ public class LeagueRanking : MonoBehaviour
 
         waitIndicator.RemoveWaiter();
         // 99 is the only accepted status; anything else is treated as offline.
-        if (response.readByte() != 99)
+        if (response.readByte() != Networking.SUCCESS)
         {
             LeagueStatsNetworkError();
             return;
@@ -567,11 +567,11 @@ public class LeagueRanking : MonoBehaviour
         lastStatsUpdateTime = Util.NowInSeconds();
 
         Message request = new Message();
-        request.write2Bytes(17);
+        request.write2Bytes(Networking.SYNC_STATS3);
         request.writeString(Networking.username);
         request.writeString(AppConfig.experimentVariationID);
 
-		NetworkRequest.SendMessage (SyncStatsResponse, LeagueStatsNetworkError, request, 20005);
+		NetworkRequest.SendMessage (SyncStatsResponse, LeagueStatsNetworkError, request, Networking.TORMEDEX_POKER_CLASH_PORT);
     }
 
     public void ShowLeagueSummary()
@@ -772,12 +772,12 @@ public class LeagueRanking : MonoBehaviour
         waitIndicator.AddWaiter();
 
         Message request = new Message();
-        request.write2Bytes(5);
+        request.write2Bytes(Networking.CREATE_NEW_LEAGUE);
         request.writeString(Networking.username);
         // Sends the current league; LeagueHasPossiblyEnded0 moves it before calling here.
         request.writeString(PlayerPrefs.GetString("LEAGUE", "Amateur\nLeague Mid"));
 
-		NetworkRequest.SendMessage (CreateNewLeagueResponse, CreateNewLeagueNetworkError, request, 20005);
+		NetworkRequest.SendMessage (CreateNewLeagueResponse, CreateNewLeagueNetworkError, request, Networking.TORMEDEX_POKER_CLASH_PORT);
     }
 
     public static void ShowLeagueRanking()
