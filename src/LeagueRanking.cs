@@ -505,8 +505,7 @@ public class LeagueRanking : MonoBehaviour
             return;
         }
 
-        byte[] frozenStats = response.readBytes();
-        leagueStats = new Message(frozenStats);
+        leagueStats = new Message(response.readBytes());
         leagueStats.readString();
         // The payload is rewound and parsed fully in Update; only the countdown is read here.
         int secondsUntilActivation = leagueStats.read4Bytes();
