@@ -817,7 +817,7 @@ public class LeagueRanking : MonoBehaviour
 		if (lastRank <= 5)
 		{
             int award = LeagueSummary.Reward (league, lastRank);
-            PlayerPrefs.SetInt("LEAGUE_CHIPS_WON", (int)award);
+            PlayerPrefs.SetInt("LEAGUE_CHIPS_WON", award);
             PlayerPrefs.Save();
 
             if (LeagueNames.CanMoveUp())
