@@ -620,12 +620,12 @@ public class LeagueRanking : MonoBehaviour
         }
 
         // Parses a copy so the shared payload's read position is not changed.
-        Message league2 = new Message(leagueStats.returnBytes());
-        league2.readString();
-        league2.read4Bytes();
+        Message statsCopy = new Message(leagueStats.returnBytes());
+        statsCopy.readString();
+        statsCopy.read4Bytes();
 
         long currentPoints = ReturnUserPoints();
-        long lastKnownPoints = league2.read8Bytes();
+        long lastKnownPoints = statsCopy.read8Bytes();
         long userGainSinceLastUpdate = currentPoints - lastKnownPoints;
 
         if (userGainSinceLastUpdate < 0)
@@ -640,14 +640,14 @@ public class LeagueRanking : MonoBehaviour
 		Pair<string, float> userPair = new Pair<string, float>(Networking.username, userGainSinceLastUpdate);
         summaryData.Add(userPair);
      
-        int count = league2.read4Bytes();
+        int count = statsCopy.read4Bytes();
 
         for (int i = 0; i < count; i++)
         {
-            league2.read8Bytes();
+            statsCopy.read8Bytes();
 
-            string username = league2.readString();
-            long points = league2.read8Bytes();
+            string username = statsCopy.readString();
+            long points = statsCopy.read8Bytes();
             float floatPoints = points;
             if (username.Equals(Networking.username))
             {
