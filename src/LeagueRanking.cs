@@ -377,8 +377,8 @@ public class LeagueRanking : MonoBehaviour
 
                         if (lowerUsername != null)
                         {
-                            float ch = CryptoUtil.hashFloat(lowerUsername);
-                            Util.SetColor(circleBelow, UnityEngine.Color.HSVToRGB(ch, 0.6f, 0.54f));
+                            float hue = CryptoUtil.hashFloat(lowerUsername);
+                            Util.SetColor(circleBelow, UnityEngine.Color.HSVToRGB(hue, 0.6f, 0.54f));
 
                             initialBelow.text = lowerUsername[0] + "";
                             initialBelow.transform.localScale = new Vector3(0.85f, 0.85f, 1);
@@ -422,8 +422,8 @@ public class LeagueRanking : MonoBehaviour
 
                         if (higherUsername != null)
                         {
-                            float ch = CryptoUtil.hashFloat(higherUsername);
-                            Util.SetColor(circleAbove, UnityEngine.Color.HSVToRGB(ch, 0.6f, 0.54f));
+                            float hue = CryptoUtil.hashFloat(higherUsername);
+                            Util.SetColor(circleAbove, UnityEngine.Color.HSVToRGB(hue, 0.6f, 0.54f));
 
                             initialAbove.text = higherUsername[0] + "";
                             initialAbove.transform.localScale = new Vector3(0.85f, 0.85f, 1);
