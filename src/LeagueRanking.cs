@@ -615,7 +615,7 @@ public class LeagueRanking : MonoBehaviour
         if (leagueStats == null)
         {
             LeagueSummary.leagueHasEnded = true;
-            LeagueSummary.LeagueHasPossiblyEnded0();
+            LeagueSummary.SettleLeagueIfEnded();
             return;
         }
 
@@ -773,7 +773,7 @@ public class LeagueRanking : MonoBehaviour
         Message request = new Message();
         request.write2Bytes(Networking.CREATE_NEW_LEAGUE);
         request.writeString(Networking.username);
-        // Sends the current league; LeagueHasPossiblyEnded0 moves it before calling here.
+        // Sends the current league; SettleLeagueIfEnded moves it before calling here.
         request.writeString(PlayerPrefs.GetString("LEAGUE", "Amateur\nLeague Mid"));
 
 		NetworkRequest.SendMessage (CreateNewLeagueResponse, CreateNewLeagueNetworkError, request, Networking.TORMEDEX_POKER_CLASH_PORT);
@@ -813,7 +813,7 @@ public class LeagueRanking : MonoBehaviour
         leagueEndedInfo2.text = "You wound up ranking " + StringUtils.RankString(lastRank) + " in the League!";
 
 		// Top 5 promote and earn chips, ranks 21 and below relegate, matching the checks in
-		// LeagueSummary.LeagueHasPossiblyEnded0.
+		// LeagueSummary.SettleLeagueIfEnded.
 		if (lastRank <= 5)
 		{
             int award = LeagueSummary.Reward (league, lastRank);

@@ -154,7 +154,7 @@ public class LeagueSummary : MonoBehaviour
     /// Runs only once leagueHasEnded is set. Clears the end time, pays chips once by zeroing the
     /// stored prize before paying, moves the league by the last rank, then asks for a new league.
     /// </summary>
-    public static void LeagueHasPossiblyEnded0()
+    public static void SettleLeagueIfEnded()
     {
         Util.Log("LeagueHasPossiblyEnded: " + leagueHasEnded);
 
@@ -197,6 +197,6 @@ public class LeagueSummary : MonoBehaviour
 
     public void LeagueHasPossiblyEnded()
     {
-        LeagueHasPossiblyEnded0();
+        SettleLeagueIfEnded();
     }
 }

@@ -338,7 +338,7 @@ public class LeagueTests
         PlayerPrefs.SetInt("LAST_RANK", 22);
         League.LeagueEnded();
         Assert.Equal("As one of the lowest five ranks, you've dropped down to the next League.", League.leagueEndedInfo3.text);
-        LeagueSummary.LeagueHasPossiblyEnded0();
+        LeagueSummary.SettleLeagueIfEnded();
         Assert.Equal("Pro\nLeague Low", PlayerPrefs.GetString("LEAGUE"));
         Assert.Equal(1000, Bankroll.ReturnBankroll());
     }
