@@ -43,7 +43,7 @@ public class SurveyNetworking : MonoBehaviour {
 		}
 	}
 	
-	private void RequestSurveyURL0(Message response){
+	private void RequestSurveyURLResponse(Message response){
 		waitingIndicator.RemoveWaiter();
 		Util.Log("ReturnSurveyURL0");
 		// 99 is the only status byte accepted as success.
@@ -80,10 +80,10 @@ public class SurveyNetworking : MonoBehaviour {
 		writeMessage.write2Bytes( REQUEST_SURVEY_URL ) ;
 		writeMessage.writeString (Application.identifier) ;
 		writeMessage.writeString( Util.ReturnDeviceID() ) ;
-		NetworkRequest.SendMessage( new MessageCallback(RequestSurveyURL0), new ErrorCallback(NetworkError), writeMessage, OTHERNET_SURVEY_PORT );
+		NetworkRequest.SendMessage( new MessageCallback(RequestSurveyURLResponse), new ErrorCallback(NetworkError), writeMessage, OTHERNET_SURVEY_PORT );
 	}
 	
-	private void CheckForOwedChips0(Message response){
+	private void CheckForOwedChipsResponse(Message response){
 		waitingIndicator.RemoveWaiter();
 		Util.Log("CheckForOwedChips0");
 		if( response.readByte() != 99 ){
@@ -123,7 +123,7 @@ public class SurveyNetworking : MonoBehaviour {
 		writeMessage.write2Bytes( CHECK_FOR_OWED_CHIPS ) ;
 		writeMessage.writeString(Application.identifier) ;
 		writeMessage.writeString( Util.ReturnDeviceID() ) ;
-		NetworkRequest.SendMessage( new MessageCallback(CheckForOwedChips0), new ErrorCallback(NetworkError), writeMessage, OTHERNET_SURVEY_PORT );
+		NetworkRequest.SendMessage( new MessageCallback(CheckForOwedChipsResponse), new ErrorCallback(NetworkError), writeMessage, OTHERNET_SURVEY_PORT );
 	}
 	
 	static public bool HadRecentSurvey(){
