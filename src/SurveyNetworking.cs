@@ -47,7 +47,7 @@ public class SurveyNetworking : MonoBehaviour {
 		waitingIndicator.RemoveWaiter();
 		Util.Log("ReturnSurveyURL0");
 		// 99 is the only status byte accepted as success.
-		if( response.readByte() != 99 ){
+		if( response.readByte() != Networking.SUCCESS ){
 			Iris.reloadSceneOnNextAlertClose = true;
 			Iris.ShowMessageWithoutTitle( "A server error occurred.  Please try again later." );
 			return ;
@@ -86,7 +86,7 @@ public class SurveyNetworking : MonoBehaviour {
 	private void CheckForOwedChipsResponse(Message response){
 		waitingIndicator.RemoveWaiter();
 		Util.Log("CheckForOwedChips0");
-		if( response.readByte() != 99 ){
+		if( response.readByte() != Networking.SUCCESS ){
 			Iris.reloadSceneOnNextAlertClose = true;
 			Iris.ShowMessageWithoutTitle( "A server error occurred.  Please try again later." );
 			return ;
