@@ -44,7 +44,7 @@ public class NetworkRequest : MonoBehaviour
       }
     }
   
-  public void SendMessage0 ()
+  public void SendAndReceive ()
     {
     connectionFailed = false;
     messageResponse = null;
@@ -175,7 +175,7 @@ public class NetworkRequest : MonoBehaviour
     networkRequest.server = server;
     networkRequest.messageArgs = args;
     networkRequest.port = port;
-    Thread messageRunner = new Thread (networkRequest.SendMessage0);
+    Thread messageRunner = new Thread (networkRequest.SendAndReceive);
     messageRunner.Start ();
     }
   }
