@@ -162,7 +162,7 @@ public class Cashier : MonoBehaviour
 		ScreenCapture.CaptureScreenshot("/Users/developer/temp/screenshot.png");
 	}
 
-	public IEnumerator Reload0() 
+	public IEnumerator DelayedReloadScene() 
 	{
 		yield return new WaitForSeconds (1f);
 		SceneStack.ReloadScene();
