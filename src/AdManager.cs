@@ -97,8 +97,8 @@ public class AdManager : MonoBehaviour {
     /// index of -1 means nothing is loaded. Ties go to AdMob first, then Audience Network. Returns
     /// false when no network has an ad ready.
     /// </summary>
-    static public bool ViewAd(int adReason0) {
-        adReason = adReason0;
+    static public bool ViewAd(int newAdReason) {
+        adReason = newAdReason;
 
         AppConfig.LogEvent("view_ad");
 
