@@ -13,7 +13,7 @@ public class AdManager : MonoBehaviour {
     public static int NO_ADS_AVAILABLE = 1 ;
     public static int REWARD_USER = 2 ;
 
-    public static int status = 0 ;
+    public static int status = IDLE ;
 
     public static int AD_FOR_CHIPS = 0;
     public static int DOUBLE_LEAGUE_POINTS = 1;
