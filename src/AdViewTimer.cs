@@ -45,7 +45,7 @@ public class AdViewTimer : MonoBehaviour {
         }
 
         // For example, 754 s gives 12 minutes and 34 seconds, shown as "12:34".
-        int numMinutes = (int)(numSecondsRemaining / 60);
+        int numMinutes = numSecondsRemaining / 60;
         numSecondsRemaining -= numMinutes * 60;
         string minPad = "";
         if (numMinutes < 10) minPad = "0";
