@@ -48,14 +48,14 @@ public static class AppConfig {
 		// The suffix is part of the stored key. Changing it forgets every stored group, so players
 		// would be reassigned.
 		string versionStr = "v2";
-		int valA = PlayerPrefs.GetInt(name + versionStr, -1);
+		int group = PlayerPrefs.GetInt(name + versionStr, -1);
 		// -1 marks a key that has never been set. Group values are never negative, so a stored
 		// group cannot be mistaken for a missing one.
-		if (valA==-1 ) {
-			valA = (int)(CryptoUtil.random() * numChoices);
-			PlayerPrefs.SetInt(name + versionStr, valA);
+		if (group==-1 ) {
+			group = (int)(CryptoUtil.random() * numChoices);
+			PlayerPrefs.SetInt(name + versionStr, group);
 		}
-		return valA;
+		return group;
 	}
 
 	/// <summary>
