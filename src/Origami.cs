@@ -120,9 +120,9 @@ public class Origami
 	/// Reads the three sections in the order pairSubstitute wrote them; each code expands to two
 	/// bytes via its dictionary index times two.
 	/// </summary>
-	public static byte[] pairSubstituteInverse(byte[] bytes0) {
+	public static byte[] pairSubstituteInverse(byte[] bytes) {
 		
-		Message mainInput = new Message(bytes0);
+		Message mainInput = new Message(bytes);
 		
 		Message dictionary = new Message(mainInput.readBytes());
 		Message flagMessage = new Message(mainInput.readBytes());
