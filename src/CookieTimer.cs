@@ -51,20 +51,20 @@ public class CookieTimer : MonoBehaviour
             int remainingHr = remaining / 60 / 60;
             int remainingMin = (remaining - (remainingHr * 3600)) / 60;
             int remainingSec = remaining - remainingHr * 60 * 60 - remainingMin * 60;
-            string hr1 = "";
-            if (remainingHr < 10) hr1 = "0";
-            string min1 = "";
-            if (remainingMin < 10) min1 = "0";
-            string sec1 = "";
-            if (remainingSec < 10) sec1 = "0";
+            string hrPad = "";
+            if (remainingHr < 10) hrPad = "0";
+            string minPad = "";
+            if (remainingMin < 10) minPad = "0";
+            string secPad = "";
+            if (remainingSec < 10) secPad = "0";
 
             if (remainingHr == 0)
             {
-                timerText.text = min1 + remainingMin + ":" + sec1 + remainingSec;
+                timerText.text = minPad + remainingMin + ":" + secPad + remainingSec;
             }
             else
             {
-                timerText.text = hr1 + remainingHr + ":" + min1 + remainingMin + ":" + sec1 + remainingSec;
+                timerText.text = hrPad + remainingHr + ":" + minPad + remainingMin + ":" + secPad + remainingSec;
             }
         }
 	}
