@@ -1,5 +1,5 @@
 // Makes the data files in Resources/ (run once: Host --make-resources). The hole-card odds come
-// from the game's own Statistics.determineOdds0 and the keyboard's prediction table from the game's
+// from the game's own Statistics.simulateOdds and the keyboard's prediction table from the game's
 // own English messages; the bots' network is in its plainest working form; the key icons are blank.
 using System;
 using System.Collections.Generic;
@@ -124,7 +124,7 @@ namespace Host
                 for (int k = j + 1; k < Deck.deck0.Length; k++)
                 {
                     int[] hole = { Deck.deck0[j], Deck.deck0[k] };
-                    var odds = Statistics.determineOdds0(hole, new int[5], opponents);
+                    var odds = Statistics.simulateOdds(hole, new int[5], opponents);
                     m.write4Bytes(index++);
                     m.write4Bytes((int)Math.Round(odds.x * 10000));
                     m.write4Bytes((int)Math.Round(odds.y * 10000));

@@ -62,7 +62,7 @@ public class Statistics {
 	/// the rest. First value: fraction of deals beating every opponent outright, ties counting as
 	/// losses. Second value: average category gap over the beaten opponents.
 	/// </summary>
-	public static Pair<double, double> determineOdds0(int[] holeCards, int[] publicCards0, int numOpponents) {
+	public static Pair<double, double> simulateOdds(int[] holeCards, int[] publicCards0, int numOpponents) {
 		int[] publicCards = new int[5];
 		Deck usedCards = new Deck();
 
@@ -161,7 +161,7 @@ public class Statistics {
 			return bestStats;
 		}
 
-		Pair<double, double> stats = determineOdds0(holeCards, publicCards0, numOpponents);
+		Pair<double, double> stats = simulateOdds(holeCards, publicCards0, numOpponents);
 
 		oddsCache.Put(key, stats);
 
