@@ -113,17 +113,17 @@ namespace Host
             foreach (int c in children) WriteCharNode(m, node.children[c], 0);
         }
 
-        /// <summary>Statistics.loadHoleCardOdds' layout: for each pair of deck0 cards j &lt; k, in that
+        /// <summary>Statistics.loadHoleCardOdds' layout: for each pair of deck cards j &lt; k, in that
         /// order, the pair's index (Statistics.Init numbers the pairs in the same order) and both odds
         /// times 10000.</summary>
         static byte[] HoleCardOdds(int opponents)
         {
             var m = new Message();
             int index = 0;
-            for (int j = 0; j < Deck.deck0.Length; j++)
-                for (int k = j + 1; k < Deck.deck0.Length; k++)
+            for (int j = 0; j < Deck.deck.Length; j++)
+                for (int k = j + 1; k < Deck.deck.Length; k++)
                 {
-                    int[] hole = { Deck.deck0[j], Deck.deck0[k] };
+                    int[] hole = { Deck.deck[j], Deck.deck[k] };
                     var odds = Statistics.simulateOdds(hole, new int[5], opponents);
                     m.write4Bytes(index++);
                     m.write4Bytes((int)Math.Round(odds.x * 10000));

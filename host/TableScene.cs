@@ -16,7 +16,7 @@ namespace Host
         static List<Sprite> CardSprites()
         {
             var list = new List<Sprite>();
-            foreach (int card in Deck.deck0) list.Add(Art(Deck.fullCardName(card)));
+            foreach (int card in Deck.deck) list.Add(Art(Deck.fullCardName(card)));
             foreach (var name in new[] { "back", "back_small", "card_shadow", "card_shadow_small" }) list.Add(Art(name));
             return list;
         }

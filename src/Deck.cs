@@ -4,18 +4,18 @@ using UnityEngine;
 
 public class Deck
 {
-    public static int[] deck0;
+    public static int[] deck;
     static Deck()
     {
-        deck0 = new int[52];
+        deck = new int[52];
         int d = 0;
-        deck0 = new int[52];
+        deck = new int[52];
         for (int i = 2; i <= 14; i++)
         {
-            deck0[d++] = (i + 1) * 16;
-            deck0[d++] = (i + 1) * 16 + 1;
-            deck0[d++] = (i + 1) * 16 + 2;
-            deck0[d++] = (i + 1) * 16 + 3;
+            deck[d++] = (i + 1) * 16;
+            deck[d++] = (i + 1) * 16 + 1;
+            deck[d++] = (i + 1) * 16 + 2;
+            deck[d++] = (i + 1) * 16 + 3;
         }
     }
 
@@ -135,9 +135,9 @@ public class Deck
     {
         possibleCards.Clear();
         removedCards.Clear();
-        for (int i = 0; i < deck0.Length; i++)
+        for (int i = 0; i < deck.Length; i++)
         {
-            possibleCards.Add(deck0[i]);
+            possibleCards.Add(deck[i]);
         }
         PokerUtils.ShufflePseudoRandom(Game.random, possibleCards);
     }

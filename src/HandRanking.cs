@@ -319,7 +319,7 @@ public class HandRanking {
 	public static void cacheValues() {
 		Util.Log("Caching 5-card Hand Values...");
 		for (int i = 0; i < 2; i++) {
-			// Steps by 4 through deck0, taking one card per rank with non-decreasing indices, so
+			// Steps by 4 through Deck.deck, taking one card per rank with non-decreasing indices, so
 			// each rank multiset is visited once. Pass i=1 fills the flush table, where all five
 			// cards share a suit.
 			for (int j1 = 3; j1 < 52; j1 += 4) {
@@ -329,17 +329,17 @@ public class HandRanking {
 							for (int w1 = q1; w1 < 52; w1 += 4) {
 								int[] hand0 = new int[5];
 
-								int j2 = Deck.returnCardRank(Deck.deck0[j1])-2;
-								int k2 = Deck.returnCardRank(Deck.deck0[k1])-2;
-								int n2 = Deck.returnCardRank(Deck.deck0[n1])-2;
-								int q2 = Deck.returnCardRank(Deck.deck0[q1])-2;
-								int w2 = Deck.returnCardRank(Deck.deck0[w1])-2;
+								int j2 = Deck.returnCardRank(Deck.deck[j1])-2;
+								int k2 = Deck.returnCardRank(Deck.deck[k1])-2;
+								int n2 = Deck.returnCardRank(Deck.deck[n1])-2;
+								int q2 = Deck.returnCardRank(Deck.deck[q1])-2;
+								int w2 = Deck.returnCardRank(Deck.deck[w1])-2;
 
-								hand0[0] = Deck.deck0[j1];
-								hand0[1] = Deck.deck0[k1];
-								hand0[2] = Deck.deck0[n1];
-								hand0[3] = Deck.deck0[q1];
-								hand0[4] = Deck.deck0[w1];
+								hand0[0] = Deck.deck[j1];
+								hand0[1] = Deck.deck[k1];
+								hand0[2] = Deck.deck[n1];
+								hand0[3] = Deck.deck[q1];
+								hand0[4] = Deck.deck[w1];
 
 								if (i == 1) {
 									flushRanks5[j2,k2,n2,q2,w2] = determineHandRank0(hand0, true);
@@ -366,21 +366,21 @@ public class HandRanking {
 								for (int k2 = j2; k2 < 52; k2 += 4) {
 									int[] deck0 = new int[7];
 									
-									Deck.returnCardRank(Deck.deck0[j1]);
-									Deck.returnCardRank(Deck.deck0[k1]);
-									Deck.returnCardRank(Deck.deck0[n1]);
-									Deck.returnCardRank(Deck.deck0[q1]);
-									Deck.returnCardRank(Deck.deck0[w1]);
-									Deck.returnCardRank(Deck.deck0[j2]);
-									Deck.returnCardRank(Deck.deck0[k2]);
+									Deck.returnCardRank(Deck.deck[j1]);
+									Deck.returnCardRank(Deck.deck[k1]);
+									Deck.returnCardRank(Deck.deck[n1]);
+									Deck.returnCardRank(Deck.deck[q1]);
+									Deck.returnCardRank(Deck.deck[w1]);
+									Deck.returnCardRank(Deck.deck[j2]);
+									Deck.returnCardRank(Deck.deck[k2]);
 									
-									deck0[0] = Deck.deck0[j1];
-									deck0[1] = Deck.deck0[k1];
-									deck0[2] = Deck.deck0[n1];
-									deck0[3] = Deck.deck0[q1];
-									deck0[4] = Deck.deck0[w1];
-									deck0[5] = Deck.deck0[j2];
-									deck0[6] = Deck.deck0[k2];
+									deck0[0] = Deck.deck[j1];
+									deck0[1] = Deck.deck[k1];
+									deck0[2] = Deck.deck[n1];
+									deck0[3] = Deck.deck[q1];
+									deck0[4] = Deck.deck[w1];
+									deck0[5] = Deck.deck[j2];
+									deck0[6] = Deck.deck[k2];
 
 									int maxRank = 0;
 									List<int[]> perms = createPermutations(deck0);

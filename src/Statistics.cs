@@ -30,11 +30,11 @@ public class Statistics {
 		pairIndices = new Dictionary<int, int>();
 		// Gives both orders of each card pair the same index, numbered 0 to 1325 in order of first
 		// appearance.
-		for (int i = 0; i < Deck.deck0.Length; i++) {
-			for (int j = 0; j < Deck.deck0.Length; j++) {
+		for (int i = 0; i < Deck.deck.Length; i++) {
+			for (int j = 0; j < Deck.deck.Length; j++) {
 				if (i != j) {
-					int pair0 = (Deck.deck0[i]<<8) + Deck.deck0[j];
-					int pair1 = (Deck.deck0[j]<<8) + Deck.deck0[i];
+					int pair0 = (Deck.deck[i]<<8) + Deck.deck[j];
+					int pair1 = (Deck.deck[j]<<8) + Deck.deck[i];
 					if (!pairIndices.ContainsKey(pair0) && !pairIndices.ContainsKey(pair1)) {
 						pairIndices.Add(pair0, current);
 						pairIndices.Add(pair1, current);
@@ -183,8 +183,8 @@ public class Statistics {
 
 		for (int i = 1; i <= 5; i++) {
 			Message m = new Message(Util.LoadResourceBytes("hole_card_odds_" + i));
-			for (int j = 0; j < Deck.deck0.Length; j++) {
-				for (int k = j+1; k < Deck.deck0.Length; k++) {
+			for (int j = 0; j < Deck.deck.Length; j++) {
+				for (int k = j+1; k < Deck.deck.Length; k++) {
 					if (j == k) {
 						continue;
 					}

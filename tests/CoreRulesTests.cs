@@ -68,13 +68,13 @@ public class CoreRulesTests
         Assert.Equal("Td", Deck.fullCardName(Deck.encodeCard("td")));
         Assert.Equal(0, Deck.encodeCard("XX"));
         Assert.Equal("--", Deck.fullCardName(0));
-        Assert.Equal(52, new System.Collections.Generic.HashSet<int>(Deck.deck0).Count);
-        foreach (int card in Deck.deck0) Assert.Equal(card, Deck.encodeCard(Deck.fullCardName(card)));
+        Assert.Equal(52, new System.Collections.Generic.HashSet<int>(Deck.deck).Count);
+        foreach (int card in Deck.deck) Assert.Equal(card, Deck.encodeCard(Deck.fullCardName(card)));
 
         // A card marked as removed (one already known on the table) is never dealt.
         var deck = new Deck();
-        for (int i = 1; i < 52; i++) deck.removeCard(Deck.deck0[i]);
-        Assert.Equal(Deck.deck0[0], deck.removeRandomCard());
+        for (int i = 1; i < 52; i++) deck.removeCard(Deck.deck[i]);
+        Assert.Equal(Deck.deck[0], deck.removeRandomCard());
     }
 
     [Fact]
