@@ -9,7 +9,6 @@ public class Deck
     {
         deck = new int[52];
         int d = 0;
-        deck = new int[52];
         for (int i = 2; i <= 14; i++)
         {
             deck[d++] = (i + 1) * 16;
