@@ -94,9 +94,9 @@ public class HandRanking {
 	/// Ranks exactly five cards. With includeFlush false, suits are ignored, so five suited cards
 	/// score as a straight or high card instead.
 	/// </summary>
-	public static int determineHandRank0(int[] hand0, bool includeFlush) {
+	public static int rankFiveCards(int[] hand, bool includeFlush) {
 		// note that the following looks for a hand with EXACTLY five cards
-		int[] hand5 = sort5Hand(hand0);
+		int[] hand5 = sort5Hand(hand);
 
 		// determine whether the five cards are sequential
 		int rank0 = Deck.returnCardRank(hand5[0]);
@@ -342,9 +342,9 @@ public class HandRanking {
 								hand0[4] = Deck.deck[w1];
 
 								if (i == 1) {
-									flushRanks5[j2,k2,n2,q2,w2] = determineHandRank0(hand0, true);
+									flushRanks5[j2,k2,n2,q2,w2] = rankFiveCards(hand0, true);
 								} else {
-									ranks5[j2,k2,n2,q2,w2] = determineHandRank0(hand0, false);
+									ranks5[j2,k2,n2,q2,w2] = rankFiveCards(hand0, false);
 								}
 							}
 						}
@@ -385,7 +385,7 @@ public class HandRanking {
 									int maxRank = 0;
 									List<int[]> perms = createPermutations(deck0);
 									for (int i=0; i<perms.Count; i++) {
-										int rank = determineHandRank0(perms[i], false);
+										int rank = rankFiveCards(perms[i], false);
 										if (rank > maxRank) {
 											maxRank = rank;
 										}
@@ -407,7 +407,7 @@ public class HandRanking {
 	public static int determineHandRank(int[] cards0) {
 		int[] cards1 = sort5Hand(cards0);
 		bool includeFlush = isFlushed(cards1);
-		return determineHandRank0(cards1, includeFlush);
+		return rankFiveCards(cards1, includeFlush);
 	}
 
 	public static int findBestHandRank(int[] holeCards, int[] publicCards) {
