@@ -327,7 +327,7 @@ public class HandRanking {
 					for (int n1 = k1; n1 < 52; n1 += 4) {
 						for (int q1 = n1; q1 < 52; q1 += 4) {
 							for (int w1 = q1; w1 < 52; w1 += 4) {
-								int[] hand0 = new int[5];
+								int[] hand = new int[5];
 
 								int j2 = Deck.returnCardRank(Deck.deck[j1])-2;
 								int k2 = Deck.returnCardRank(Deck.deck[k1])-2;
@@ -335,16 +335,16 @@ public class HandRanking {
 								int q2 = Deck.returnCardRank(Deck.deck[q1])-2;
 								int w2 = Deck.returnCardRank(Deck.deck[w1])-2;
 
-								hand0[0] = Deck.deck[j1];
-								hand0[1] = Deck.deck[k1];
-								hand0[2] = Deck.deck[n1];
-								hand0[3] = Deck.deck[q1];
-								hand0[4] = Deck.deck[w1];
+								hand[0] = Deck.deck[j1];
+								hand[1] = Deck.deck[k1];
+								hand[2] = Deck.deck[n1];
+								hand[3] = Deck.deck[q1];
+								hand[4] = Deck.deck[w1];
 
 								if (i == 1) {
-									flushRanks5[j2,k2,n2,q2,w2] = rankFiveCards(hand0, true);
+									flushRanks5[j2,k2,n2,q2,w2] = rankFiveCards(hand, true);
 								} else {
-									ranks5[j2,k2,n2,q2,w2] = rankFiveCards(hand0, false);
+									ranks5[j2,k2,n2,q2,w2] = rankFiveCards(hand, false);
 								}
 							}
 						}
@@ -364,7 +364,7 @@ public class HandRanking {
 						for (int w1 = q1; w1 < 52; w1 += 4) {
 							for (int j2 = w1; j2 < 52; j2 += 4) {
 								for (int k2 = j2; k2 < 52; k2 += 4) {
-									int[] deck0 = new int[7];
+									int[] cards = new int[7];
 									
 									Deck.returnCardRank(Deck.deck[j1]);
 									Deck.returnCardRank(Deck.deck[k1]);
@@ -374,16 +374,16 @@ public class HandRanking {
 									Deck.returnCardRank(Deck.deck[j2]);
 									Deck.returnCardRank(Deck.deck[k2]);
 									
-									deck0[0] = Deck.deck[j1];
-									deck0[1] = Deck.deck[k1];
-									deck0[2] = Deck.deck[n1];
-									deck0[3] = Deck.deck[q1];
-									deck0[4] = Deck.deck[w1];
-									deck0[5] = Deck.deck[j2];
-									deck0[6] = Deck.deck[k2];
+									cards[0] = Deck.deck[j1];
+									cards[1] = Deck.deck[k1];
+									cards[2] = Deck.deck[n1];
+									cards[3] = Deck.deck[q1];
+									cards[4] = Deck.deck[w1];
+									cards[5] = Deck.deck[j2];
+									cards[6] = Deck.deck[k2];
 
 									int maxRank = 0;
-									List<int[]> perms = createPermutations(deck0);
+									List<int[]> perms = createPermutations(cards);
 									for (int i=0; i<perms.Count; i++) {
 										int rank = rankFiveCards(perms[i], false);
 										if (rank > maxRank) {
