@@ -38,7 +38,7 @@ public class HandRanking {
 	/// </summary>
 	public static int[] sort5Hand(int[] hand) {
 		int[] banned = new int[5];
-		int[] hand1 = new int[5];
+		int[] sorted = new int[5];
 
 		for (int i = 0; i < 5; i++) {
 			int lowest = 99;
@@ -56,16 +56,16 @@ public class HandRanking {
 				}
 			}
 
-			hand1[i] = lowest_card;
+			sorted[i] = lowest_card;
 			banned[lowest_pos] = 1;
 		}
 
-		return hand1;
+		return sorted;
 	}
 
 	public static int[] sort7Hand(int[] hand) {
 		int[] banned = new int[7];
-		int[] hand1 = new int[7];
+		int[] sorted = new int[7];
 
 		for (int i = 0; i < 7; i++) {
 			int lowest = 99;
@@ -83,11 +83,11 @@ public class HandRanking {
 				}
 			}
 
-			hand1[i] = lowest_card;
+			sorted[i] = lowest_card;
 			banned[lowest_pos] = 1;
 		}
 
-		return hand1;
+		return sorted;
 	}
 
 	/// <summary>
@@ -404,10 +404,10 @@ public class HandRanking {
 	/// Flushes are only scored when all five cards share a suit, so non-flush hands rank the same
 	/// as without the flag.
 	/// </summary>
-	public static int determineHandRank(int[] cards0) {
-		int[] cards1 = sort5Hand(cards0);
-		bool includeFlush = isFlushed(cards1);
-		return rankFiveCards(cards1, includeFlush);
+	public static int determineHandRank(int[] cards) {
+		int[] sortedCards = sort5Hand(cards);
+		bool includeFlush = isFlushed(sortedCards);
+		return rankFiveCards(sortedCards, includeFlush);
 	}
 
 	public static int findBestHandRank(int[] holeCards, int[] publicCards) {
