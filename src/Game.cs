@@ -18,8 +18,8 @@ public class Game : MonoBehaviour {
 	public static int tableNum = 2;
 	public static int smallBlind = 10;
 	public static int bigBlind = 20;
-	private static int smallBlind0 = 10;
-	private static int bigBlind0 = 20;
+	private static int baseSmallBlind = 10;
+	private static int baseBigBlind = 20;
 	public static int MAX_PLAYERS = 6;
 
 	private static long lastTableOpenTime = 0;
@@ -576,7 +576,7 @@ public class Game : MonoBehaviour {
 				if(raiseAmount0 < bigBlind) {
 					raiseAmount0 = bigBlind;
 				}
-				raiseAmount0 = ((int)(raiseAmount0 / (smallBlind0) + 0.999f)) * smallBlind0;
+				raiseAmount0 = ((int)(raiseAmount0 / (baseSmallBlind) + 0.999f)) * baseSmallBlind;
 			}
 
 			//check too low raises, in the case they are too low, call or check after all.
@@ -752,7 +752,7 @@ public class Game : MonoBehaviour {
 		}
 
 		//exit game for hero
-		if(!playerJustWon && Player.chipsInStack < bigBlind0) {
+		if(!playerJustWon && Player.chipsInStack < baseBigBlind) {
             leaveTableButton.gameObject.SetActive(true);
             leaveTableText.gameObject.SetActive(true);
             leaveTableText.text = "You've lost.\nTap anywhere to leave the table.";
@@ -919,8 +919,8 @@ public class Game : MonoBehaviour {
 		if(PlayerPrefs.GetInt("prefs_opponents") == 2) {
 			b = 4;
 		}
-		// Example: 6 seats at bigBlind0 = 20 gives 6 * 20 * 50 = 6000 chips in total.
-		int d = b * bigBlind0 * 50;
+		// Example: 6 seats at baseBigBlind = 20 gives 6 * 20 * 50 = 6000 chips in total.
+		int d = b * baseBigBlind * 50;
 
 		int rr = t - d;
 		if(rr != 0 && lastWinner != -1) {
@@ -1711,7 +1711,7 @@ public class Game : MonoBehaviour {
 		for(int k = 1;k < Game.MAX_PLAYERS;k++) {
 			// Opponents with less than a starting big blind leave the table for good, since
 			// playerGone is never reset here.
-			if(stacks[k] < bigBlind0) {
+			if(stacks[k] < baseBigBlind) {
 				playerGone[k] = true;
 				((GameBoard)gameBoard).opponents[k - 1].gameObject.SetActive(false);
 			}
@@ -1832,11 +1832,11 @@ public class Game : MonoBehaviour {
 
 		//make all stacks sizes multiple of small blind
 		for(int i = 0;i < 6;i++) {
-			if(stacks[i] % smallBlind0 != 0) {
+			if(stacks[i] % baseSmallBlind != 0) {
 				// Rounds a stack up to the next multiple of the small blind, never down: with
-				// smallBlind0 = 10, a stack of 237 becomes 230 + 10 = 240. The seat's displayed
+				// baseSmallBlind = 10, a stack of 237 becomes 230 + 10 = 240. The seat's displayed
 				// stack is updated to match.
-				stacks[i] = (stacks[i] / smallBlind0 * smallBlind0) + smallBlind0;
+				stacks[i] = (stacks[i] / baseSmallBlind * baseSmallBlind) + baseSmallBlind;
 				Util.Log("NEW STACKS[" + i + "]: " + stacks[i]);
 				if(i == 0) {
 					player.SetStack(stacks[i]);
@@ -2019,36 +2019,36 @@ public class Game : MonoBehaviour {
 		tableNum = tableNum0;
 
 		if(tableNum == 0) {
-			Game.bigBlind = Game.bigBlind0 = 2;
-			Game.smallBlind = Game.smallBlind0 = 1;
+			Game.bigBlind = Game.baseBigBlind = 2;
+			Game.smallBlind = Game.baseSmallBlind = 1;
 		}
 		if(Game.tableNum == 1) {
-			Game.bigBlind = Game.bigBlind0 = 10;
-			Game.smallBlind = Game.smallBlind0 = 5;
+			Game.bigBlind = Game.baseBigBlind = 10;
+			Game.smallBlind = Game.baseSmallBlind = 5;
 		}
 		if(Game.tableNum == 2) {
-			Game.bigBlind = Game.bigBlind0 = 20;
-			Game.smallBlind = Game.smallBlind0 = 10;
+			Game.bigBlind = Game.baseBigBlind = 20;
+			Game.smallBlind = Game.baseSmallBlind = 10;
 		}
 		if(Game.tableNum == 3) {
-			Game.bigBlind = Game.bigBlind0 = 100;
-			Game.smallBlind = Game.smallBlind0 = 50;
+			Game.bigBlind = Game.baseBigBlind = 100;
+			Game.smallBlind = Game.baseSmallBlind = 50;
 		}
 		if(Game.tableNum == 4) {
-			Game.bigBlind = Game.bigBlind0 = 200;
-			Game.smallBlind = Game.smallBlind0 = 100;
+			Game.bigBlind = Game.baseBigBlind = 200;
+			Game.smallBlind = Game.baseSmallBlind = 100;
 		}
 		if(Game.tableNum == 5) {
-			Game.bigBlind = Game.bigBlind0 = 2000;
-			Game.smallBlind = Game.smallBlind0 = 1000;
+			Game.bigBlind = Game.baseBigBlind = 2000;
+			Game.smallBlind = Game.baseSmallBlind = 1000;
 		}
 		if(Game.tableNum == 6) {
-			Game.bigBlind = Game.bigBlind0 = 20000;
-			Game.smallBlind = Game.smallBlind0 = 10000;
+			Game.bigBlind = Game.baseBigBlind = 20000;
+			Game.smallBlind = Game.baseSmallBlind = 10000;
 		}
 		if(Game.tableNum == 7) {
-			Game.bigBlind = Game.bigBlind0 = 200000;
-			Game.smallBlind = Game.smallBlind0 = 100000;
+			Game.bigBlind = Game.baseBigBlind = 200000;
+			Game.smallBlind = Game.baseSmallBlind = 100000;
 		}
 
 		Game.MAX_PLAYERS = 6;
