@@ -1249,7 +1249,7 @@ public class Game : MonoBehaviour {
 			((int)(inputs[3] * 100.0 / 5)) * 5 + "_" + ((int)(inputs[4] * 100.0 / 5)) * 5 + "_" + ((int)(inputs[5] * 100.0)) + "_" + ((int)(inputs[8] * 100.0));
 	}
 
-	public IEnumerator TakeAction0() {
+	public IEnumerator TakeActionRoutine() {
 
 		yield return new WaitForSeconds(0.1f);
 
@@ -1314,7 +1314,7 @@ public class Game : MonoBehaviour {
 			return;
 		}
 
-		StartCoroutine(TakeAction0());
+		StartCoroutine(TakeActionRoutine());
 	}
 	
 	public void AdjustPlayerUI() {
@@ -1866,7 +1866,7 @@ public class Game : MonoBehaviour {
 		Sounds.noSound = !sound;
 	}
 
-	public IEnumerator NewHand0() {
+	public IEnumerator NewHandRoutine() {
 
 		yield return new WaitForSeconds(0.1f);
 
@@ -1969,12 +1969,12 @@ public class Game : MonoBehaviour {
 
 	public void NewHand() {
 		// Guards against a double tap starting two hands. The flag is cleared only at the end of
-		// NewHand0.
+		// NewHandRoutine.
 		if(newHandBeingStarted) {
 			return;
 		}
 		newHandBeingStarted = true;
-		StartCoroutine(NewHand0());
+		StartCoroutine(NewHandRoutine());
 		playerPreflopActions = "";
 	}
 
@@ -2001,7 +2001,7 @@ public class Game : MonoBehaviour {
 		OpenUpGameBoard();
 	}
 
-	public void OpenTable(int tableNum0) {
+	public void OpenTable(int newTableNum) {
 
 		if(!SceneStack.initialSceneSet) {
 			return;
@@ -2016,7 +2016,7 @@ public class Game : MonoBehaviour {
 		Util.Log("====== SETTING THE INITIAL BLIND RESET TIME: " + lastBlindResetTime);
 
 
-		tableNum = tableNum0;
+		tableNum = newTableNum;
 
 		if(tableNum == 0) {
 			Game.bigBlind = Game.baseBigBlind = 2;
