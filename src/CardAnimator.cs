@@ -78,10 +78,10 @@ public class CardAnimator : CustomAnimator {
 	}
 
 	public void DealCard(int cardIndex, int card) {
-		DealCard0(cardIndex, Deck.fullCardName(card));
+		DealCardByName(cardIndex, Deck.fullCardName(card));
 	}
 
-	public void DealCard0(int cardIndex, string cardName) {
+	public void DealCardByName(int cardIndex, string cardName) {
 		Util.Log("DEAL CARD: " + cardIndex + "\t" + cardName);
 
 		// Online play, or animations turned off, lets later deal steps overlap instead of waiting.
