@@ -246,7 +246,7 @@ public class Game : MonoBehaviour {
 				continue;
 			}
 
-			((GameBoard)gameBoard).opponents[j - 1].ShowHand(cs[0], cs[1]);
+			gameBoard.opponents[j - 1].ShowHand(cs[0], cs[1]);
 		}
 	}
 
@@ -550,12 +550,12 @@ public class Game : MonoBehaviour {
 			if(playerIndex != 0) {
 
 				//show opponent folding cards
-				((GameBoard)gameBoard).opponents[playerIndex - 1].FoldHand();
+				gameBoard.opponents[playerIndex - 1].FoldHand();
 				dummyAnimator.AddSound("fold_opponent");
 			} else {
 
 				//show player folding
-				((GameBoard)gameBoard).player.ShowActionMessage("FOLD");
+				gameBoard.player.ShowActionMessage("FOLD");
 				
 			}
 
@@ -620,7 +620,7 @@ public class Game : MonoBehaviour {
 
 			if(playerIndex != 0) {
 				dummyAnimator.AddSound("check_opponent");
-				((GameBoard)gameBoard).opponents[playerIndex - 1].ShowActionMessage("CHECK", true);
+				gameBoard.opponents[playerIndex - 1].ShowActionMessage("CHECK", true);
 			} else {
 				dummyAnimator.AddSound("check_hero");
 			}
@@ -1049,7 +1049,7 @@ public class Game : MonoBehaviour {
 		//remove any chips that are already being displayed
 		List<GameObject> chipList = new List<GameObject>();
 		for(int i = 0;i < chips.Count;i++) {
-			GameObject go = (GameObject)chips[i];
+			GameObject go = chips[i];
 			string ss;
 			if(!removedChips.TryGetValue(go, out ss)) {
 				chipList.Add(go);
@@ -1064,7 +1064,7 @@ public class Game : MonoBehaviour {
 		chipList = new List<GameObject>();
 		if(remaining) {
 			for(int i = 0;i < chips.Count;i++) {
-				GameObject go = (GameObject)chips[i];
+				GameObject go = chips[i];
 
 				int chipCount = StringUtils.toInt(go.name, 0);
 				int chipValue = GameBoard.chipValues[chipCount];
@@ -1129,9 +1129,9 @@ public class Game : MonoBehaviour {
 			string am = strW + " win " + a + " " + dd + "s each with\n";
 			am += HandRanking.getRankName(r);
 			
-			((GameBoard)gameBoard).SetMessage(am);
-			((GameBoard)gameBoard).MoveDealerButton(-1);
-			Util.SetAlpha(((GameBoard)gameBoard).potText, 0);
+			gameBoard.SetMessage(am);
+			gameBoard.MoveDealerButton(-1);
+			Util.SetAlpha(gameBoard.potText, 0);
 		} else {
 			Util.Log("NOT SPLIT");
 			if(secondBestRank == -100000) {
@@ -1157,9 +1157,9 @@ public class Game : MonoBehaviour {
 					am = Game.singleton.opponentNames[winner - 1].text + " takes the remaining " + a + " " + dd + "s";
 				}
 				Util.Log("NOT SPLIT 3");
-				((GameBoard)gameBoard).SetMessage(am);
-				((GameBoard)gameBoard).MoveDealerButton(-1);
-				Util.SetAlpha(((GameBoard)gameBoard).potText, 0);
+				gameBoard.SetMessage(am);
+				gameBoard.MoveDealerButton(-1);
+				Util.SetAlpha(gameBoard.potText, 0);
 				Util.Log("NOT SPLIT 4");
 			} else {
 				Util.Log("BATTLE 1");
@@ -1189,9 +1189,9 @@ public class Game : MonoBehaviour {
 				}
 				Util.Log("BATTLE 3");
 				am += HandRanking.getRankName(r) + HandRanking.KickerString(r, secondBestRank);
-				((GameBoard)gameBoard).SetMessage(am);
-				((GameBoard)gameBoard).MoveDealerButton(-1);
-				Util.SetAlpha(((GameBoard)gameBoard).potText, 0);
+				gameBoard.SetMessage(am);
+				gameBoard.MoveDealerButton(-1);
+				Util.SetAlpha(gameBoard.potText, 0);
 				Util.Log("BATTLE 4");
 			}
 		}
@@ -1209,7 +1209,7 @@ public class Game : MonoBehaviour {
 
 				List<GameObject> chipListWinner = new List<GameObject>();
 				for(int j = 0;j < chips.Count;j++) {
-					GameObject go = (GameObject)chips[j];
+					GameObject go = chips[j];
 					// On a split, chips are dealt round-robin by list position, so winner i gets
 					// every chip whose index mod the winner count equals i. Chip values are not
 					// balanced between the winners.
@@ -1327,7 +1327,7 @@ public class Game : MonoBehaviour {
 		if(callLevel == investmentInStage[determineActionsN]) {
 			Util.SetAlpha(check.gameObject, 1);
 			check.gameObject.SetActive(true);
-			((GameBoard)gameBoard).player.ShowActionMessage("CHECK");
+			gameBoard.player.ShowActionMessage("CHECK");
 			return;
 		}
 		if(!this.isRaising) {
@@ -1483,7 +1483,7 @@ public class Game : MonoBehaviour {
 					if(winner == 0) {
 						Util.Log("PLAYER STACK: " + Player.chipsInStack + " " + this.currentPot);
 					} else {
-						Util.Log("PLAYER STACK: " + ((GameBoard)gameBoard).opponents[winner - 1].chipsInStack + " " + this.currentPot);
+						Util.Log("PLAYER STACK: " + gameBoard.opponents[winner - 1].chipsInStack + " " + this.currentPot);
 					}
 
 					CustomAnimator chipAnimator0 = GameBoard.CollectChipsForWinner(chips, winner, this.currentPot);
@@ -1491,7 +1491,7 @@ public class Game : MonoBehaviour {
 
 					string wStr = "You take";
 					if(winner != 0) {
-						wStr = ((TMP_Text)(this.opponentNames[winner - 1])).text + " takes";
+						wStr = this.opponentNames[winner - 1].text + " takes";
 					}
 
 					string dd = "chip";
@@ -1499,9 +1499,9 @@ public class Game : MonoBehaviour {
 						dd = "cent";
 					}
 
-					((GameBoard)gameBoard).SetMessage(wStr + " the " + this.currentPot + " " + dd + " pot");
+					gameBoard.SetMessage(wStr + " the " + this.currentPot + " " + dd + " pot");
 					
-					((GameBoard)gameBoard).MoveDealerButton(-1);
+					gameBoard.MoveDealerButton(-1);
 					
 					chipAnimator0.AddDelay(0.1f);
 
@@ -1555,7 +1555,7 @@ public class Game : MonoBehaviour {
 								continue;
 							}
 
-							((GameBoard)gameBoard).opponents[j - 1].ShowHand(cs[0], cs[1]);
+							gameBoard.opponents[j - 1].ShowHand(cs[0], cs[1]);
 						}
 
 						GameBoard.cardAnimator.AddDelay(0.25f);
@@ -1702,7 +1702,7 @@ public class Game : MonoBehaviour {
 		stacks[0] = Player.chipsInStack;
 		for(int j = 0;j < 5;j++) {			
 			stacks[j + 1] = gameBoard.opponents[j].chipsInStack;
-			((GameBoard)gameBoard).opponents[j].pushChips = 0;
+			gameBoard.opponents[j].pushChips = 0;
 		}
 		investmentInStage = new int[Game.MAX_PLAYERS];
 		investmentInHand = new int[Game.MAX_PLAYERS];
@@ -1713,7 +1713,7 @@ public class Game : MonoBehaviour {
 			// playerGone is never reset here.
 			if(stacks[k] < baseBigBlind) {
 				playerGone[k] = true;
-				((GameBoard)gameBoard).opponents[k - 1].gameObject.SetActive(false);
+				gameBoard.opponents[k - 1].gameObject.SetActive(false);
 			}
 		}
 
@@ -1744,11 +1744,11 @@ public class Game : MonoBehaviour {
 		if(playerIndex == 0) {
 			if(message.Equals("POST")) {
 				Player.SetChips(message, amount, true);
-				((GameBoard)gameBoard).player.StartCoroutine(((Player)(gameBoard.player)).FadeMessage());			
+				gameBoard.player.StartCoroutine(gameBoard.player.FadeMessage());			
 			}
-			((Player)(gameBoard.player)).PushChips(amount);
+			gameBoard.player.PushChips(amount);
 		} else {
-			((GameBoard)gameBoard).opponents[playerIndex - 1].PushChips(message, amount);
+			gameBoard.opponents[playerIndex - 1].PushChips(message, amount);
 		}
 	}
 
@@ -1956,7 +1956,7 @@ public class Game : MonoBehaviour {
 			// that just left are skipped.
 			this.dealerIndex = nextActivePlayer(this.dealerIndex);
 			Util.Log("DEALER: " + this.dealerIndex);
-			((GameBoard)gameBoard).MoveDealerButton(this.dealerIndex);
+			gameBoard.MoveDealerButton(this.dealerIndex);
 					
 			heroChipsAtHandStart = Player.chipsInStack;
 			this.PlayHand();
