@@ -87,7 +87,7 @@ public class CardAnimator : CustomAnimator {
 		// Online play, or animations turned off, lets later deal steps overlap instead of waiting.
 		bool dealAsync = Game.playingOnline || PlayerPrefs.GetInt("prefs_animation")==0;
 
-		GameObject card = (GameObject)Instantiate(cardPrefab);
+		GameObject card = Instantiate(cardPrefab);
 		card.transform.SetParent(sprites.transform);
 		card.transform.localPosition = DealerPosition(0);
 
@@ -143,7 +143,7 @@ public class CardAnimator : CustomAnimator {
 
 		// Second sprite that travels with the first. The first is the shadow and the second
 		// carries the card face or back.
-		GameObject card2 = (GameObject)Instantiate(cardPrefab);
+		GameObject card2 = Instantiate(cardPrefab);
 		card2.transform.SetParent(sprites.transform);
 		card2.transform.localPosition = card.transform.localPosition;
 		card2.transform.localScale = card.transform.localScale;
