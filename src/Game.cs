@@ -491,7 +491,7 @@ public class Game : MonoBehaviour {
         return true;
 	}
 
-	public void takeAction(int stage, int playerIndex, double[] signals, bool isPlayer, bool fold0, bool call0, bool check0, int raise0) {
+	public void takeAction(int stage, int playerIndex, double[] signals, bool isPlayer, bool heroFold, bool heroCall, bool heroCheck, int heroRaise) {
 
 		//opponents get their profile's skew applied before deciding
 		if(playerIndex != 0) {
@@ -521,10 +521,10 @@ public class Game : MonoBehaviour {
 		//override the predicted action
 		if(isPlayer) {
 
-			fold = fold0;
-			call = call0;
-			check = check0;
-			if(raise0 != 0) {
+			fold = heroFold;
+			call = heroCall;
+			check = heroCheck;
+			if(heroRaise != 0) {
 				raise = true;
 			}
 
@@ -565,22 +565,22 @@ public class Game : MonoBehaviour {
 		
 		//raise
 		if(raise) {
-			double raiseAmount0 = 0;
+			double raiseAmount = 0;
 			if(isPlayer) {
-				raiseAmount0 = raise0;
+				raiseAmount = heroRaise;
 			} else {
 				// An AI raise is the pot times its raise signal, at least one big blind, then
 				// rounded up to a multiple of the small blind. Example: pot 130, signal 0.3 gives
 				// 39, which rounds up to 40 with small blind 10.
-				raiseAmount0 = this.currentPot * signals[1];
-				if(raiseAmount0 < bigBlind) {
-					raiseAmount0 = bigBlind;
+				raiseAmount = this.currentPot * signals[1];
+				if(raiseAmount < bigBlind) {
+					raiseAmount = bigBlind;
 				}
-				raiseAmount0 = ((int)(raiseAmount0 / (baseSmallBlind) + 0.999f)) * baseSmallBlind;
+				raiseAmount = ((int)(raiseAmount / (baseSmallBlind) + 0.999f)) * baseSmallBlind;
 			}
 
 			//check too low raises, in the case they are too low, call or check after all.
-			bool raiseResult = this.raise(stage, playerIndex, (int)raiseAmount0);
+			bool raiseResult = this.raise(stage, playerIndex, (int)raiseAmount);
 			// A rejected raise falls through to the call branch below, so the actor calls or
 			// checks rather than losing the turn.
 			if (!raiseResult) {
