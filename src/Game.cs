@@ -1268,22 +1268,22 @@ public class Game : MonoBehaviour {
 			Game.raiseDisabled = true;
 			Player.singleton.FadeRaiseButton();
 			
-			bool fd = false;
-			bool fc = false;
-			bool fchk = check.gameObject.activeSelf;
-			int fri = 0;
+			bool heroFold = false;
+			bool heroCall = false;
+			bool heroCheck = check.gameObject.activeSelf;
+			int heroRaise = 0;
 			// Pushing more than the call amount makes the difference a raise, and no check. Otherwise
 			// a call is made unless the check control is showing.
 			if(Player.amountToPush > (this.callLevel - this.investmentInStage[0])) {
-				fri = Player.amountToPush - (this.callLevel - this.investmentInStage[0]);
-				fchk = false;
+				heroRaise = Player.amountToPush - (this.callLevel - this.investmentInStage[0]);
+				heroCheck = false;
 			} else {
-				fc = !fchk;
+				heroCall = !heroCheck;
 			}
 
 			//hero stat tracking
 			if(determineActionsStage == 0) {
-				if(fchk) {
+				if(heroCheck) {
 					Game.playerPreflopActions += "0";
 				} else if(Player.amountToPush > (this.callLevel - this.investmentInStage[0])) {
 					Game.playerPreflopActions += "2";
@@ -1293,14 +1293,14 @@ public class Game : MonoBehaviour {
 			}
 
 
-			this.takeAction(determineActionsStage, 0, new double[2]{0,0}, true, fd, fc, fchk, fri);	
+			this.takeAction(determineActionsStage, 0, new double[2]{0,0}, true, heroFold, heroCall, heroCheck, heroRaise);	
 			determineActionsN = nextActivePlayer(determineActionsN);
 			
 			if(check.gameObject.activeSelf) {
-				CustomAnimation check0 = new CustomAnimation(check, 0.5f);
-				check0.alpha2 = 0;
-				check0.async = true;
-				Player.animator.AddAnimation(check0);
+				CustomAnimation checkFade = new CustomAnimation(check, 0.5f);
+				checkFade.alpha2 = 0;
+				checkFade.async = true;
+				Player.animator.AddAnimation(checkFade);
 
 			}
 			gameBoard.player.FadeActionTextImmediately();
