@@ -808,7 +808,7 @@ public class Game : MonoBehaviour {
 	/// </summary>
 	public bool WinnersDontChange() {
 
-		List<string> l = new List<string>();
+		List<string> winnerSets = new List<string>();
 		int[] invHand = new int[Game.MAX_PLAYERS];
 		for(int i = 0;i < Game.MAX_PLAYERS;++i) {
 			invHand[i] = investmentInHand[i];
@@ -852,7 +852,7 @@ public class Game : MonoBehaviour {
 			}
 			
 			int r = -10000000;
-			List<int> l2 = new List<int>();
+			List<int> winners = new List<int>();
 			
 			for(int i = 0;i < Game.MAX_PLAYERS;++i) {
 				if(!playerCanWin[i]) {
@@ -864,19 +864,19 @@ public class Game : MonoBehaviour {
 				};
 				int fr = HandRanking.findBestHandRank(hole, Game.singleton.publicCards);
 				if(fr > r) {
-					l2 = new List<int>();
-					l2.Add(i);
+					winners = new List<int>();
+					winners.Add(i);
 					r = fr;
 				} else if(fr == r) {
-					l2.Add(i);
+					winners.Add(i);
 				}
 			}
 			
 			string s = "";
-			for(int i = 0;i < l2.Count;++i) {
-				s+= l2[i];
+			for(int i = 0;i < winners.Count;++i) {
+				s+= winners[i];
 			}
-			l.Add(s);
+			winnerSets.Add(s);
 			
 			
 			// Stops as soon as nothing is left above the current layer. A table of 6 players has
@@ -886,9 +886,9 @@ public class Game : MonoBehaviour {
 			}
 		}
 		
-		string ss0 = l[0];
-		for(int k = 1; k < l.Count;k++) {
-			if(!ss0.Equals(l[k])) {
+		string firstWinners = winnerSets[0];
+		for(int k = 1; k < winnerSets.Count;k++) {
+			if(!firstWinners.Equals(winnerSets[k])) {
 				return false;
 			}
 		}
