@@ -984,7 +984,7 @@ public class Game : MonoBehaviour {
 		}
 
 		int r = -10000000;
-		List<int> l = new List<int>();
+		List<int> winners = new List<int>();
 		
 		for(int i = 0;i < Game.MAX_PLAYERS;++i) {
 
@@ -1002,11 +1002,11 @@ public class Game : MonoBehaviour {
 			Util.Log("\trank: " + HandRanking.getRankName(fr));
 
 			if(fr > r) {
-				l = new List<int>();
-				l.Add(i);
+				winners = new List<int>();
+				winners.Add(i);
 				r = fr;
 			} else if(fr == r) {
-				l.Add(i);
+				winners.Add(i);
 			}
 		}
 
@@ -1087,16 +1087,16 @@ public class Game : MonoBehaviour {
 
 		// Integer division, so on a split any remainder is left out of the amount shown: 101 chips
 		// between 2 winners shows 50 each.
-		int a = ch / l.Count;
-		Util.Log("AMOUNT TO PUSH: " + a);
-		if(l.Count > 1) {
+		int amountEach = ch / winners.Count;
+		Util.Log("AMOUNT TO PUSH: " + amountEach);
+		if(winners.Count > 1) {
 			Util.Log("MORE THAN ONE WINNER");
 
 			string strW = "";
-			for(int i = 0;i < l.Count;i++) {
+			for(int i = 0;i < winners.Count;i++) {
 				Util.Log("CHECKING WINNER: " + i);
 
-				int winner = l[i];
+				int winner = winners[i];
 
 				//if hero is any player, he actually wins
 				if(winner == 0) {
@@ -1126,7 +1126,7 @@ public class Game : MonoBehaviour {
 				dd = "cent";
 			}
 
-			string am = strW + " win " + a + " " + dd + "s each with\n";
+			string am = strW + " win " + amountEach + " " + dd + "s each with\n";
 			am += HandRanking.getRankName(r);
 			
 			gameBoard.SetMessage(am);
@@ -1141,10 +1141,10 @@ public class Game : MonoBehaviour {
 					dd = "cent";
 				}
 
-				string am = "You take the remaining " + a + " " + dd + "s";
+				string am = "You take the remaining " + amountEach + " " + dd + "s";
 				int winner = 0;
-				if(l.Count > 0) {
-					winner = l[0];
+				if(winners.Count > 0) {
+					winner = winners[0];
 				}
 				Util.Log("NOT SPLIT 2");
 
@@ -1154,7 +1154,7 @@ public class Game : MonoBehaviour {
 				}
 				
 				if(winner != 0) {
-					am = Game.singleton.opponentNames[winner - 1].text + " takes the remaining " + a + " " + dd + "s";
+					am = Game.singleton.opponentNames[winner - 1].text + " takes the remaining " + amountEach + " " + dd + "s";
 				}
 				Util.Log("NOT SPLIT 3");
 				gameBoard.SetMessage(am);
@@ -1168,11 +1168,11 @@ public class Game : MonoBehaviour {
 					dd = "cent";
 				}
 
-				string am = "You win " + a + " " + dd + "s with" + "\n";
+				string am = "You win " + amountEach + " " + dd + "s with" + "\n";
 				if(isSubpot) {
-					am = "You win " + a + " " + dd + " subpot with" + "\n";
+					am = "You win " + amountEach + " " + dd + " subpot with" + "\n";
 				}
-				int winner = l[0];
+				int winner = winners[0];
 				Util.Log("BATTLE 2");
 
 				//if hero is any player, he actually wins
@@ -1182,9 +1182,9 @@ public class Game : MonoBehaviour {
 				
 				if(winner != 0) {
 					if(isSubpot) {
-						am = Game.singleton.opponentNames[winner - 1].text + " wins " + a + " " + dd + " subpot with\n";
+						am = Game.singleton.opponentNames[winner - 1].text + " wins " + amountEach + " " + dd + " subpot with\n";
 					} else {
-						am = Game.singleton.opponentNames[winner - 1].text + " wins " + a + " " + dd + "s with\n";
+						am = Game.singleton.opponentNames[winner - 1].text + " wins " + amountEach + " " + dd + "s with\n";
 					}
 				}
 				Util.Log("BATTLE 3");
@@ -1195,17 +1195,17 @@ public class Game : MonoBehaviour {
 				Util.Log("BATTLE 4");
 			}
 		}
-		Util.Log("WINNERS COUNT: " + l.Count);
+		Util.Log("WINNERS COUNT: " + winners.Count);
 		
 
 		CustomAnimator chipAnimator0 = null;
 
-		for(int i = 0;i < l.Count;i++) {
+		for(int i = 0;i < winners.Count;i++) {
 
-			int winner = l[i];
+			int winner = winners[i];
 			Util.Log("WINNER: " + winner);
 
-			if(l.Count > 1) {
+			if(winners.Count > 1) {
 
 				List<GameObject> chipListWinner = new List<GameObject>();
 				for(int j = 0;j < chips.Count;j++) {
@@ -1213,18 +1213,18 @@ public class Game : MonoBehaviour {
 					// On a split, chips are dealt round-robin by list position, so winner i gets
 					// every chip whose index mod the winner count equals i. Chip values are not
 					// balanced between the winners.
-					if(j % l.Count == i) {
+					if(j % winners.Count == i) {
 						chipListWinner.Add(go);
 					}
 				}
 
-				chipAnimator0 = GameBoard.CollectChipsForWinner(chipListWinner, winner, a);
+				chipAnimator0 = GameBoard.CollectChipsForWinner(chipListWinner, winner, amountEach);
 				// -1 marks a split, so WinningCollectionDone skips its stack correction for this
 				// pot.
 				lastWinner = -1;
 
 			} else {
-				chipAnimator0 = GameBoard.CollectChipsForWinner(chips, winner, a);
+				chipAnimator0 = GameBoard.CollectChipsForWinner(chips, winner, amountEach);
 				lastWinner = winner;
 			}
 
