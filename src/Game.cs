@@ -1198,7 +1198,7 @@ public class Game : MonoBehaviour {
 		Util.Log("WINNERS COUNT: " + winners.Count);
 		
 
-		CustomAnimator chipAnimator0 = null;
+		CustomAnimator collectAnimator = null;
 
 		for(int i = 0;i < winners.Count;i++) {
 
@@ -1218,13 +1218,13 @@ public class Game : MonoBehaviour {
 					}
 				}
 
-				chipAnimator0 = GameBoard.CollectChipsForWinner(chipListWinner, winner, amountEach);
+				collectAnimator = GameBoard.CollectChipsForWinner(chipListWinner, winner, amountEach);
 				// -1 marks a split, so WinningCollectionDone skips its stack correction for this
 				// pot.
 				lastWinner = -1;
 
 			} else {
-				chipAnimator0 = GameBoard.CollectChipsForWinner(chips, winner, amountEach);
+				collectAnimator = GameBoard.CollectChipsForWinner(chips, winner, amountEach);
 				lastWinner = winner;
 			}
 
@@ -1234,11 +1234,11 @@ public class Game : MonoBehaviour {
 		// animation on the reduced investmentInHand. Each run peels off one side pot.
 		if(remaining) {
 			this.isSubpot = true;
-			chipAnimator0.AddDelay(2.0f);
-			chipAnimator0.AddEndMethod(new CustomAnimation.StartEndMethod(this.DetermineWinner));
+			collectAnimator.AddDelay(2.0f);
+			collectAnimator.AddEndMethod(new CustomAnimation.StartEndMethod(this.DetermineWinner));
 		} else {
-			chipAnimator0.AddDelay(0.1f);
-			chipAnimator0.AddEndMethod(new CustomAnimation.StartEndMethod(this.WinningCollectionDone));
+			collectAnimator.AddDelay(0.1f);
+			collectAnimator.AddEndMethod(new CustomAnimation.StartEndMethod(this.WinningCollectionDone));
 		}
 	}
 
@@ -1486,7 +1486,7 @@ public class Game : MonoBehaviour {
 						Util.Log("PLAYER STACK: " + gameBoard.opponents[winner - 1].chipsInStack + " " + this.currentPot);
 					}
 
-					CustomAnimator chipAnimator0 = GameBoard.CollectChipsForWinner(chips, winner, this.currentPot);
+					CustomAnimator collectAnimator = GameBoard.CollectChipsForWinner(chips, winner, this.currentPot);
 
 
 					string wStr = "You take";
@@ -1503,10 +1503,10 @@ public class Game : MonoBehaviour {
 					
 					gameBoard.MoveDealerButton(-1);
 					
-					chipAnimator0.AddDelay(0.1f);
+					collectAnimator.AddDelay(0.1f);
 
 					lastWinner = winner;
-					chipAnimator0.AddEndMethod(new CustomAnimation.StartEndMethod(this.WinningCollectionDone));
+					collectAnimator.AddEndMethod(new CustomAnimation.StartEndMethod(this.WinningCollectionDone));
 				}
 
 				if(this.numInHand() > 1) {
