@@ -397,19 +397,14 @@ public class Game : MonoBehaviour {
 
 		Pair<double,double> o = Statistics.determineOdds(location, publicCards, 1);
 
-		double a = o.x;
-		double winning0  = a;
-		arr[0] = winning0;
+		arr[0] = o.x;
 		
-		double b = o.y;
-		double losing0 = (b / 2);
-		arr[1] = losing0;
+		arr[1] = (o.y / 2);
 
 		// The network inputs are fractions. Share of seated players still in the hand; cost to
 		// call relative to pot; pot over 50 big blinds per seat; position; seat count over 6;
 		// stage over 3.
-		double pp = (this.numInHand() * 1.0) / total;
-		arr[2] = pp;
+		arr[2] = (this.numInHand() * 1.0) / total;
 
 		double callAmount = this.callLevel - this.investmentInStage[n];
 		// The pot is at least the blinds whenever this runs, so the divisor is not zero.
@@ -418,13 +413,11 @@ public class Game : MonoBehaviour {
 
 		//the pot is scaled by 50 big blinds per active player
 		int avgBet = 50 * bigBlind;
-		double ppp = (this.currentPot * 1.0) / ((total * avgBet));
 
-		arr[4] = ppp;
+		arr[4] = (this.currentPot * 1.0) / ((total * avgBet));
 
 		//how many players act after this player
-		double aTotal = (this.numPlayersAfterPlayer(stage, n) * 1.0) / total;
-		arr[5] = aTotal;
+		arr[5] = (this.numPlayersAfterPlayer(stage, n) * 1.0) / total;
 
 		//how many players were left to act after the last raiser
 		double pPlayersAfterRaiserWhenRaiseMade = (this.playersAfterRaiserWhenRaiseMade * 1.0) / total;
@@ -435,8 +428,7 @@ public class Game : MonoBehaviour {
 		arr[7] = totalPlayers;
 
 		//what stage of play the hand is at
-		double aStage = (stage * 1.0) / 3.0;
-		arr[8] = aStage;
+		arr[8] = (stage * 1.0) / 3.0;
 
 		//what portion of a players actions were raises, rather than calls
 		arr[9] = 0.5;
