@@ -45,7 +45,7 @@ public static Player singleton;
 /// Chips that have been created but not yet pushed. They are pushed, or destroyed on a fold, and
 /// then the list is cleared.
 /// </summary>
-private static List<GameObject> chipsToPush2 = new List<GameObject>();
+private static List<GameObject> chipsToPush = new List<GameObject>();
 
 public static int amountToPush = 0;
 
@@ -55,7 +55,7 @@ void Start()
 {
 	singleton = this;
 	chipsOnTable = new List<GameObject>();
-	chipsToPush2 = new List<GameObject>();
+	chipsToPush = new List<GameObject>();
 
 	animator = gameObject.GetComponent<ChipAnimator>();
 	cardAnimator2 = gameObject.GetComponent<CardAnimator>();
@@ -233,9 +233,9 @@ public void CreatePlayerChip(int chipIndex, int chipNum)
 
 	chip = shadowChip;
 
-	lock (chipsToPush2)
+	lock (chipsToPush)
 	{
-		chipsToPush2.Add(chip);
+		chipsToPush.Add(chip);
 	}
 
 	chip.name = "" + chipIndex;
@@ -354,27 +354,27 @@ public int PushChips()
 /// </summary>
 public void PushChips(int newAmountToPush)
 {
-	lock (chipsToPush2)
+	lock (chipsToPush)
 	{
-		if (chipsToPush2.Count == 0)
+		if (chipsToPush.Count == 0)
 		{
 			return;
 		}
 
 		Util.Log("TOTAL PUSHED CHIPS: " + pushedChipsAndChipsToPush);
-		Sounds.ChipSound(chipsToPush2.Count, animator, true);
+		Sounds.ChipSound(chipsToPush.Count, animator, true);
 
-		if (chipsToPush2 != null)
+		if (chipsToPush != null)
 		{
-			for (int j=0; j<chipsToPush2.Count; j++)
+			for (int j=0; j<chipsToPush.Count; j++)
 			{
-				GameObject chip = chipsToPush2[j];
+				GameObject chip = chipsToPush[j];
 
 				// Moves each chip to z -9 so it draws in front of the table while it slides to the
 				// pot.
 				chip.transform.localPosition = new Vector3(chip.transform.localPosition.x, chip.transform.localPosition.y, -9);
 
-				animator.AnimateChip(true, chip, chipsToPush2.Count, j, ((j == chipsToPush2.Count - 1) ? true : false), pushedChipsAndChipsToPush, chip.transform.localScale, chip.transform.localScale * 0.75f, singleton.pushLoc.transform.localPosition, chipsOnTable.Count + j);
+				animator.AnimateChip(true, chip, chipsToPush.Count, j, ((j == chipsToPush.Count - 1) ? true : false), pushedChipsAndChipsToPush, chip.transform.localScale, chip.transform.localScale * 0.75f, singleton.pushLoc.transform.localPosition, chipsOnTable.Count + j);
 				chipsOnTable.Add(chip);
 			}
 		}
@@ -389,7 +389,7 @@ public void PushChips(int newAmountToPush)
 		}
 		
 		amountToPush = 0;
-		chipsToPush2.Clear();
+		chipsToPush.Clear();
 	}
 }
 
@@ -484,20 +484,20 @@ private void TossCard2(int cardIndex, bool async)
 
 public void DestroyPushChips()
 {
-	Util.Log("DESTROYING PUSH CHIPS: " + chipsToPush2.Count);
+	Util.Log("DESTROYING PUSH CHIPS: " + chipsToPush.Count);
 
-	lock (chipsToPush2)
+	lock (chipsToPush)
 	{
-		if (chipsToPush2 != null)
+		if (chipsToPush != null)
 		{
-			foreach (GameObject chip in chipsToPush2)
+			foreach (GameObject chip in chipsToPush)
 			{
 				Util.Log("DESTROYING PUSH CHIP: " + chip.name);
 				Destroy(chip);
 			}
 		}
 
-		chipsToPush2.Clear();
+		chipsToPush.Clear();
 	}
 }
 
