@@ -37,7 +37,7 @@ public static int pushedChipsAndChipsToPush = 0;			// just so animations look mo
 public static List<GameObject> chipsOnTable;
 
 public static ChipAnimator animator;
-public static CardAnimator cardAnimator2;
+public static CardAnimator ownCardAnimator;
 
 public static Player singleton;
 
@@ -58,7 +58,7 @@ void Start()
 	chipsToPush = new List<GameObject>();
 
 	animator = gameObject.GetComponent<ChipAnimator>();
-	cardAnimator2 = gameObject.GetComponent<CardAnimator>();
+	ownCardAnimator = gameObject.GetComponent<CardAnimator>();
 
 	Util.SetAlpha(actionText, 0f);
 	Util.SetAlpha(stackText, 0.8f);
@@ -78,17 +78,17 @@ void Update()
 
 	// The amount still needed to call, capped at the player's stack. When this is zero there is
 	// nothing to fold against, so the fold button is dimmed.
-	int raise = game.callLevel - game.investmentInStage[0];
+	int callAmount = game.callLevel - game.investmentInStage[0];
 
-	if (raise > game.stacks[0])
+	if (callAmount > game.stacks[0])
 	{
-		raise = game.stacks[0];
+		callAmount = game.stacks[0];
 	}
 
 	// Once dimmed, the button stays dimmed until there is something to call again.
 	if (foldDimmed)
 	{
-		if (raise > 0)
+		if (callAmount > 0)
 		{
 			Util.SetAlpha(foldButton, 1f);
 			Util.SetAlpha(foldButtonText, 0.8f);
@@ -98,7 +98,7 @@ void Update()
 		return;
 	}
 
-	if (raise == 0)
+	if (callAmount == 0)
 	{
 		Util.SetAlpha(foldButton, 0.4f);
 		Util.SetAlpha(foldButtonText, 0.4f);
@@ -450,7 +450,7 @@ private void TossCard1(int cardIndex, bool async)
 	colorAnim.scale2 = new Vector3(scale_.x, 0, scale_.z);
 	colorAnim.position2 = position_;
 	colorAnim.async = async;
-	cardAnimator2.AddAnimation(colorAnim);
+	ownCardAnimator.AddAnimation(colorAnim);
 }
 
 private void TossCard2(int cardIndex, bool async)
@@ -479,7 +479,7 @@ private void TossCard2(int cardIndex, bool async)
 	colorAnim.alpha2 = 0;
 	colorAnim.scale2 = scale2;
 	colorAnim.position2 = startPosition;
-	cardAnimator2.AddAnimation(colorAnim);
+	ownCardAnimator.AddAnimation(colorAnim);
 }
 
 public void DestroyPushChips()
@@ -528,7 +528,7 @@ public void FoldHand()
 		game.raiseButton.gameObject.SetActive(false);
 		game.fastFowardButton.gameObject.SetActive(true);
 
-		cardAnimator2.AddSound("fold_hero");
+		ownCardAnimator.AddSound("fold_hero");
 
 		foldButton.gameObject.SetActive(false);
 
