@@ -188,11 +188,11 @@ public class GameBoard : MonoBehaviour {
 			stack = opp.chipsInStack;
 			stackCenter = opp.stackCenter.transform.localPosition;
 		}
-		ChipAnimator crab;
+		ChipAnimator animator;
 		if (playerIndex == 0) {
-			crab = Player.animator;
+			animator = Player.animator;
 		} else {
-			crab = GameBoard.ReturnOpponent(playerIndex-1).animator;
+			animator = GameBoard.ReturnOpponent(playerIndex-1).animator;
 		}
 		Util.Log("COLLECTING CHIPS: "+playerIndex+" "+stack+" "+realPushTotal);
 		int tempStack = stack;
@@ -211,7 +211,7 @@ public class GameBoard : MonoBehaviour {
 				if (a == 0) {
 					newStackValue = tempStack + realPushTotal;
 				}
-				crab.AnimatePlayerCollect(playerIndex == 0, index++, chip, a == 0, newStackValue, stackCenter);
+				animator.AnimatePlayerCollect(playerIndex == 0, index++, chip, a == 0, newStackValue, stackCenter);
 			}
 		}
 		// With no chip objects the stack is set directly, or the payout would never show.
@@ -223,7 +223,7 @@ public class GameBoard : MonoBehaviour {
 				GameBoard.ReturnOpponent(playerIndex-1).SetStack(tempStack + realPushTotal);
 			}
 		}
-		return crab;
+		return animator;
 	}
 	
 	public static void GatherChipsToPot() {
