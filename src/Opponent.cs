@@ -124,19 +124,19 @@ public class Opponent : MonoBehaviour {
 		Vector3 tempScale = cardAnimator.opponentShowdownCards[cardIndex-7].transform.localScale;
 		// A near-instant first step puts the card on its showdown spot at zero scale, and the
 		// second step then grows it and changes the face.
-		CustomAnimation crab = new CustomAnimation(shadow1, 0.01f);
-		crab.gameObject2 = shadow2;
-		crab.position1 = cardAnimator.opponentShowdownCards[cardIndex-7].transform.localPosition;
-		crab.scale1 = Vector3.zero;
-		cardAnimator.AddAnimation(crab);
+		CustomAnimation anim = new CustomAnimation(shadow1, 0.01f);
+		anim.gameObject2 = shadow2;
+		anim.position1 = cardAnimator.opponentShowdownCards[cardIndex-7].transform.localPosition;
+		anim.scale1 = Vector3.zero;
+		cardAnimator.AddAnimation(anim);
 		
-		crab = new CustomAnimation(shadow1, 0.25f);
-		crab.async = async;
-		crab.gameObject2 = shadow2;
-		crab.scale1 = Vector3.zero;
-		crab.scale2 = new Vector3(tempScale.x, tempScale.y, tempScale.z);
-		crab.imageName2 = cardName;
-		cardAnimator.AddAnimation(crab);
+		anim = new CustomAnimation(shadow1, 0.25f);
+		anim.async = async;
+		anim.gameObject2 = shadow2;
+		anim.scale1 = Vector3.zero;
+		anim.scale2 = new Vector3(tempScale.x, tempScale.y, tempScale.z);
+		anim.imageName2 = cardName;
+		cardAnimator.AddAnimation(anim);
 	}
 	
 	/// <summary>
@@ -207,22 +207,22 @@ public class Opponent : MonoBehaviour {
 	}
 	
 	private void TossCard(int cardIndex, bool async) {
-		GameObject update = cardAnimator.dealtCards[cardIndex];
+		GameObject card = cardAnimator.dealtCards[cardIndex];
 		GameObject otherCard = cardAnimator.dealtCards2[cardIndex];
 		
-		CustomAnimation crab;
-		crab = new CustomAnimation(update, 0f);
-		crab = new CustomAnimation(update, 0.50f);
-		crab.gameObject2 = otherCard;
-		crab.position1 = cardAnimator.opponentHoleCards[cardIndex-7].transform.localPosition;
-		crab.position2 = cardAnimator.opponentDiscardedCards[cardIndex-7].transform.localPosition;
-		crab.scale1 = cardAnimator.opponentHoleCards[cardIndex-7].transform.localScale * 6;
-		crab.scale2 = cardAnimator.opponentDiscardedCards[cardIndex-7].transform.localScale * 6;
-		crab.rotation1 = cardAnimator.opponentHoleCards[cardIndex-7].transform.localEulerAngles;
-		crab.rotation2 = cardAnimator.opponentDiscardedCards[cardIndex-7].transform.localEulerAngles;
-		crab.alpha2 = 0f;
-		crab.async = async;
-		cardAnimator.AddAnimation(crab);
+		CustomAnimation anim;
+		anim = new CustomAnimation(card, 0f);
+		anim = new CustomAnimation(card, 0.50f);
+		anim.gameObject2 = otherCard;
+		anim.position1 = cardAnimator.opponentHoleCards[cardIndex-7].transform.localPosition;
+		anim.position2 = cardAnimator.opponentDiscardedCards[cardIndex-7].transform.localPosition;
+		anim.scale1 = cardAnimator.opponentHoleCards[cardIndex-7].transform.localScale * 6;
+		anim.scale2 = cardAnimator.opponentDiscardedCards[cardIndex-7].transform.localScale * 6;
+		anim.rotation1 = cardAnimator.opponentHoleCards[cardIndex-7].transform.localEulerAngles;
+		anim.rotation2 = cardAnimator.opponentDiscardedCards[cardIndex-7].transform.localEulerAngles;
+		anim.alpha2 = 0f;
+		anim.async = async;
+		cardAnimator.AddAnimation(anim);
 	}
 	
 	public void FoldHand() {
