@@ -211,7 +211,6 @@ public class Opponent : MonoBehaviour {
 		GameObject otherCard = cardAnimator.dealtCards2[cardIndex];
 		
 		CustomAnimation anim;
-		anim = new CustomAnimation(card, 0f);
 		anim = new CustomAnimation(card, 0.50f);
 		anim.gameObject2 = otherCard;
 		anim.position1 = cardAnimator.opponentHoleCards[cardIndex-7].transform.localPosition;
