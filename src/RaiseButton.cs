@@ -82,7 +82,7 @@ public class RaiseButton : MonoBehaviour {
       float minRaise = game.lastRaiseAmount + Game.bigBlind;
 
       int maxRaise = Player.chipsInStack - (game.callLevel - game.investmentInStage[0]);
-      int maxRaise2 = maxRaise;
+      int cappedMaxRaise = maxRaise;
       int maxStack = 0;
       for (int i = 1; i <= 5; i++) {
         if (game.folded[i]) continue;
@@ -90,13 +90,13 @@ public class RaiseButton : MonoBehaviour {
         int stack = game.stacks[i] - (game.callLevel - game.investmentInStage[i]);
         if (stack > maxStack) maxStack = stack;
       }
-      if (maxRaise2 > maxStack) maxRaise2 = maxStack;
+      if (cappedMaxRaise > maxStack) cappedMaxRaise = maxStack;
 
-      if (minRaise > maxRaise2) minRaise = maxRaise2;
+      if (minRaise > cappedMaxRaise) minRaise = cappedMaxRaise;
 
       double percentUp = (loc - position0.y) / (upperLimit - position0.y);
 
-      int blindsUp = (int)((minRaise + (maxRaise2 - minRaise) * percentUp) / Game.smallBlind + 0.01f);
+      int blindsUp = (int)((minRaise + (cappedMaxRaise - minRaise) * percentUp) / Game.smallBlind + 0.01f);
 
       raiseAmount = blindsUp * Game.smallBlind;
       if (raiseAmount == maxRaise) {
