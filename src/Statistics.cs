@@ -62,7 +62,7 @@ public class Statistics {
 	/// the rest. First value: fraction of deals beating every opponent outright, ties counting as
 	/// losses. Second value: average category gap over the beaten opponents.
 	/// </summary>
-	public static Pair<double, double> simulateOdds(int[] holeCards, int[] publicCards0, int numOpponents) {
+	public static Pair<double, double> simulateOdds(int[] holeCards, int[] knownPublicCards, int numOpponents) {
 		int[] publicCards = new int[5];
 		Deck usedCards = new Deck();
 
@@ -79,14 +79,14 @@ public class Statistics {
 			usedCards.removeCard(holeCards[1]);
 
 			for (int j = 0; j < 5; j++) {
-				if (publicCards0[j] != 0) {
-					usedCards.removeCard(publicCards0[j]);
+				if (knownPublicCards[j] != 0) {
+					usedCards.removeCard(knownPublicCards[j]);
 				}
 			}
 
 			for (int j = 0; j < 5; j++) {
-				if (publicCards0[j] != 0) {
-					publicCards[j] = publicCards0[j];
+				if (knownPublicCards[j] != 0) {
+					publicCards[j] = knownPublicCards[j];
 				} else {
 					publicCards[j] = usedCards.removeRandomCard();
 				}
