@@ -151,19 +151,19 @@ public class CardAnimator : CustomAnimator {
 		dealtCards2[cardIndex] = card2;
 
 		Util.Log("DEAL CARD: 5");
-		CustomAnimation a11 = new CustomAnimation(card,animTime);
-			a11.gameObject2 = card2;
-			a11.async = true;
-			a11.position1 = DealerPosition(-1);
+		CustomAnimation dealAnim = new CustomAnimation(card,animTime);
+			dealAnim.gameObject2 = card2;
+			dealAnim.async = true;
+			dealAnim.position1 = DealerPosition(-1);
 			if (cardIndex < 5){
-				a11.position2 = CommunityCardPosition(cardIndex);
+				dealAnim.position2 = CommunityCardPosition(cardIndex);
 			} else if (cardIndex < 7) {
-				a11.position2 = HoleCardPosition(cardIndex);
+				dealAnim.position2 = HoleCardPosition(cardIndex);
 			}
-			a11.scale1 = a11.scale2 = finalScale;
+			dealAnim.scale1 = dealAnim.scale2 = finalScale;
 			if (cardIndex==5 || cardIndex==6) {
 				// The hero's cards start at the prefab size and grow to double on the way.
-				a11.scale1 = a11.scale1 / 2;
+				dealAnim.scale1 = dealAnim.scale1 / 2;
 			}
 
 		Util.Log("DEAL CARD: 6");
@@ -176,60 +176,60 @@ public class CardAnimator : CustomAnimator {
 				offset = -360f;
 			}
 			float opponentArc = 0f;
-			a11.rotation2 = new Vector3(0,0, opponentHoleCards[cardIndex-7].transform.localEulerAngles.z + opponentArc + offset);
+			dealAnim.rotation2 = new Vector3(0,0, opponentHoleCards[cardIndex-7].transform.localEulerAngles.z + opponentArc + offset);
 			// Opponent slot 7 maps to opponentHoleCards[0], so that array needs at least 10
 			// entries.
-			a11.position2 = opponentHoleCards[cardIndex-7].transform.localPosition;
-			a11.scale1 = s0 * 6;
-			a11.scale2 = a11.scale2 * 1.4f;
-			a11.imageName = "card_shadow_small";
-			a11.imageName2 = "back_small";
+			dealAnim.position2 = opponentHoleCards[cardIndex-7].transform.localPosition;
+			dealAnim.scale1 = s0 * 6;
+			dealAnim.scale2 = dealAnim.scale2 * 1.4f;
+			dealAnim.imageName = "card_shadow_small";
+			dealAnim.imageName2 = "back_small";
 		}
 
 		if (dealerIndex>0){
 			//always initial size for opponents
-			a11.scale1 = s0 * 0.42f;
+			dealAnim.scale1 = s0 * 0.42f;
 		}
 
-		AddAnimation(a11);
+		AddAnimation(dealAnim);
 
 		//get rid of first sprite / turn it to second sprite
-		CustomAnimation a13;
+		CustomAnimation finishAnim;
 		if (cardIndex < 7) {
 			// The hero's and community cards flip by squashing y to 0, then growing back while the
 			// sprite swaps to the face.
-			CustomAnimation a12 = new CustomAnimation(card,0.15f);
-			a12.gameObject2 = card2;
-			a12.async = dealAsync;
-			a12.scale1 = finalScale;
-			a12.scale2 = new Vector3(finalScale.x, 0, finalScale.z);
-			AddAnimation(a12);
+			CustomAnimation squashAnim = new CustomAnimation(card,0.15f);
+			squashAnim.gameObject2 = card2;
+			squashAnim.async = dealAsync;
+			squashAnim.scale1 = finalScale;
+			squashAnim.scale2 = new Vector3(finalScale.x, 0, finalScale.z);
+			AddAnimation(squashAnim);
 
-			a13 = new CustomAnimation(card,0.15f);
-			a13.async = dealAsync;
-			a13.gameObject2 = card2;
-			a13.scale1 = new Vector3(finalScale.x, 0, finalScale.z);
-			a13.scale2 = new Vector3(finalScale.x, finalScale.y, finalScale.z);
-			a13.imageName2 = cardName;
+			finishAnim = new CustomAnimation(card,0.15f);
+			finishAnim.async = dealAsync;
+			finishAnim.gameObject2 = card2;
+			finishAnim.scale1 = new Vector3(finalScale.x, 0, finalScale.z);
+			finishAnim.scale2 = new Vector3(finalScale.x, finalScale.y, finalScale.z);
+			finishAnim.imageName2 = cardName;
 		} else {
 			float sizeMul = 1.4f;
-			a13 = new CustomAnimation(card,0);
-			a13.async = true;
-			a13.gameObject2 = card2;
-			a13.newScale = new Vector3(finalScale.x * sizeMul, finalScale.y * sizeMul, finalScale.z * sizeMul);
-			a13.imageName = "card_shadow_small";
-			a13.imageName2 = "back_small";
+			finishAnim = new CustomAnimation(card,0);
+			finishAnim.async = true;
+			finishAnim.gameObject2 = card2;
+			finishAnim.newScale = new Vector3(finalScale.x * sizeMul, finalScale.y * sizeMul, finalScale.z * sizeMul);
+			finishAnim.imageName = "card_shadow_small";
+			finishAnim.imageName2 = "back_small";
 		}
 
 		// Done runs after the last step of every card. The "last_hero" argument on slot 6 is what
 		// shows the fold button.
-		a13.endMethod = Done;
+		finishAnim.endMethod = Done;
 		if (cardIndex==6) {
-			a13.endArg = "last_hero";
+			finishAnim.endArg = "last_hero";
 		} else {
-			a13.endArg = "";
+			finishAnim.endArg = "";
 		}
-		AddAnimation(a13);
+		AddAnimation(finishAnim);
 
 Util.Log("DEAL CARD: DONE");
 	}
