@@ -68,20 +68,20 @@ public class Opponent : MonoBehaviour {
 	      for (int b=0; b<numChipsChipValue[a]; b++) {
 	      	GameObject ch = Instantiate(chipPrefab);
 					
-					int m = GameBoard.chipValues[a];
+					int chipValue = GameBoard.chipValues[a];
 					if (AppConfig.grandmaUsesCookies > 0 && Game.tableNum == 0) {
 						// Sprite names are built from the chip value, so each value in chipValues
 						// needs a matching sprite.
-						ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite(""+m+"c");
-					} else if (m <= 5000) {
-						ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip"+m+"b");
+						ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite(""+chipValue+"c");
+					} else if (chipValue <= 5000) {
+						ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip"+chipValue+"b");
 					} else {
-						if (m == 10000) { 	 ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip10k"); }
-						if (m == 50000) { 	 ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip50k"); }
-						if (m == 100000) { 	 ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip100k"); }
-						if (m == 500000) { 	 ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip500k"); }
-						if (m == 1000000) {  ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip1M"); }
-						if (m == 5000000) {  ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip5M"); }
+						if (chipValue == 10000) { 	 ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip10k"); }
+						if (chipValue == 50000) { 	 ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip50k"); }
+						if (chipValue == 100000) { 	 ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip100k"); }
+						if (chipValue == 500000) { 	 ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip500k"); }
+						if (chipValue == 1000000) {  ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip1M"); }
+						if (chipValue == 5000000) {  ch.GetComponent<SpriteRenderer>().sprite = animator.GetSprite("chip5M"); }
 					}
 					
 					// Each chip is parented under a shadow object, and the shadow is what gets
