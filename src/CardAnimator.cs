@@ -103,18 +103,18 @@ public class CardAnimator : CustomAnimator {
 		dealtCards[cardIndex] = card;
 
 		// Takes the prefab's scale before any change. The hero's cards end at double this size.
-		Vector3 s0 = card.transform.localScale;
-		s0 = new Vector3(s0.x, s0.y, s0.z);
+		Vector3 prefabScale = card.transform.localScale;
+		prefabScale = new Vector3(prefabScale.x, prefabScale.y, prefabScale.z);
 
-		Vector3 finalScale = s0;
+		Vector3 finalScale = prefabScale;
 		if (cardIndex==5 || cardIndex==6) {
-			finalScale = s0 * 2;
+			finalScale = prefabScale * 2;
 		}
 
 		//initial animation
 		if (dealerIndex>0){
 			//half size when being dealt to opponents
-			card.transform.localScale = s0 * 0.42f;
+			card.transform.localScale = prefabScale * 0.42f;
 
 			//when card is dealt the opponents move slightly forward
 			Opponent o = GameBoard.ReturnOpponent(dealerIndex-1);
@@ -180,7 +180,7 @@ public class CardAnimator : CustomAnimator {
 			// Opponent slot 7 maps to opponentHoleCards[0], so that array needs at least 10
 			// entries.
 			dealAnim.position2 = opponentHoleCards[cardIndex-7].transform.localPosition;
-			dealAnim.scale1 = s0 * 6;
+			dealAnim.scale1 = prefabScale * 6;
 			dealAnim.scale2 = dealAnim.scale2 * 1.4f;
 			dealAnim.imageName = "card_shadow_small";
 			dealAnim.imageName2 = "back_small";
@@ -188,7 +188,7 @@ public class CardAnimator : CustomAnimator {
 
 		if (dealerIndex>0){
 			//always initial size for opponents
-			dealAnim.scale1 = s0 * 0.42f;
+			dealAnim.scale1 = prefabScale * 0.42f;
 		}
 
 		AddAnimation(dealAnim);
