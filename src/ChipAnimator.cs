@@ -72,27 +72,27 @@ public class ChipAnimator : CustomAnimator {
 		left += (float)CryptoUtil.random(-CHIP_WIDTH * variance, CHIP_WIDTH * variance);
 		bottom += (float)CryptoUtil.random(-CHIP_HEIGHT * variance, CHIP_HEIGHT * variance);
 
-		CustomAnimation a0 = new CustomAnimation(chip, 0.2f);
-		a0.scale1 = scale1;
-		a0.scale2 = scale2;
-		a0.alpha1 = 1;
-		a0.alpha2 = 1;
+		CustomAnimation anim = new CustomAnimation(chip, 0.2f);
+		anim.scale1 = scale1;
+		anim.scale2 = scale2;
+		anim.alpha1 = 1;
+		anim.alpha2 = 1;
 		// Each chip already on the table moves new ones 0.01 closer on z, so later chips draw on
 		// top.
-		a0.position2 = endLoc + new Vector3(left, bottom, -3.01f - numChipsOnTable * 0.01f);
+		anim.position2 = endLoc + new Vector3(left, bottom, -3.01f - numChipsOnTable * 0.01f);
 		// Only the last chip blocks the queue and commits the new pushed-chip count.
-		a0.async = !isLast;
+		anim.async = !isLast;
 
 		if (isLast) {
 			if (isPlayer) {
-				a0.endMethod = SetPlayerPushChips;
+				anim.endMethod = SetPlayerPushChips;
 			} else {
-				a0.endMethod = SetPushChips;
+				anim.endMethod = SetPushChips;
 			}
-			a0.endArg = "" + pushedChipsAndChipsToPush;
+			anim.endArg = "" + pushedChipsAndChipsToPush;
 		}
 
-		AddAnimation(a0);
+		AddAnimation(anim);
 	}
 
 	public void SetPotChips(string arg) {
@@ -103,16 +103,16 @@ public class ChipAnimator : CustomAnimator {
 	}
 
 	public void AnimatePotCollect(GameObject chip, bool isLast, int newChipTotal, Vector3 endLoc) {
-		CustomAnimation a0 = new CustomAnimation(chip, 0.3f);
-		a0.position2 = endLoc;
-		a0.async = !isLast;
+		CustomAnimation anim = new CustomAnimation(chip, 0.3f);
+		anim.position2 = endLoc;
+		anim.async = !isLast;
 		if (isLast) {
-			a0.endMethod = SetPotChips;
-			a0.endArg = "" + (newChipTotal);
+			anim.endMethod = SetPotChips;
+			anim.endArg = "" + (newChipTotal);
 		}
 		Util.SetAlpha(chip, 0.2f);
 
-		AddAnimation(a0);
+		AddAnimation(anim);
 	}
 
 	public void SetOpponentStack(string arg) {
@@ -144,36 +144,36 @@ public class ChipAnimator : CustomAnimator {
 			speedMulti = 0.2f * Vector3.Distance(chip.transform.localPosition, endLoc);
 		}
 
-		CustomAnimation a0 = new CustomAnimation(chip, 0.4f * speedMulti);
-		a0.position2 = endLoc;
+		CustomAnimation anim = new CustomAnimation(chip, 0.4f * speedMulti);
+		anim.position2 = endLoc;
 		if (isPlayer) {
 			if (chipNum == 0) {
 				AddSound("chips");
 			}
 			AddSound("chip_player", (chipNum+1) * 2);
-			a0.async = !isLast;
-			a0.idleFrames = chipNum * 2;
+			anim.async = !isLast;
+			anim.idleFrames = chipNum * 2;
 			// Every player chip sets the stack, but only the last one blocks the queue.
 			isLast = true;
-			a0.scale2 = a0.scale1 / 0.75f;
+			anim.scale2 = anim.scale1 / 0.75f;
 		} else {
 			if (chipNum == 0) {
 				AddSound("chips");
 			}
-			a0.async = !isLast;
-			a0.scale2 = new Vector3(chip.transform.localScale.x * 0.25f, chip.transform.localScale.y * 0.25f, 10f);
+			anim.async = !isLast;
+			anim.scale2 = new Vector3(chip.transform.localScale.x * 0.25f, chip.transform.localScale.y * 0.25f, 10f);
 		}
-		a0.destroyWhenDone = true;
+		anim.destroyWhenDone = true;
 
 		if (isLast) {
 			if (isPlayer) {
-				a0.endMethod = SetPlayerStack;
+				anim.endMethod = SetPlayerStack;
 			} else {
-				a0.endMethod = SetOpponentStack;
+				anim.endMethod = SetOpponentStack;
 			}
-			a0.endArg = "" + (newChipTotal);
+			anim.endArg = "" + (newChipTotal);
 		}
 
-		AddAnimation(a0);
+		AddAnimation(anim);
 	}
 }
