@@ -128,14 +128,14 @@ public class Statistics {
 	/// A zero board card marks an unseen card; an all-zero board uses the stored pre-flop tables,
 	/// otherwise results are cached per exact card order.
 	/// </summary>
-	public static Pair<double, double> determineOdds(int[] holeCards, int[] publicCards0, int numOpponents) {
+	public static Pair<double, double> determineOdds(int[] holeCards, int[] knownPublicCards, int numOpponents) {
 		string key = holeCards[0] + "_" + 
 			holeCards[1] + "_" + 
-			publicCards0[0] + "_" + 
-			publicCards0[1] + "_" + 
-			publicCards0[2] + "_" + 
-			publicCards0[3] + "_" + 
-			publicCards0[4];
+			knownPublicCards[0] + "_" + 
+			knownPublicCards[1] + "_" + 
+			knownPublicCards[2] + "_" + 
+			knownPublicCards[3] + "_" + 
+			knownPublicCards[4];
 
 		Pair<double, double> cachedValue;
 		if (oddsCache.TryGetValue(key, out cachedValue)) {
@@ -144,7 +144,7 @@ public class Statistics {
 
 		bool preFlop = true;
 		for (int i = 0; i < 5; i++) {
-			if (publicCards0[i] != 0) {
+			if (knownPublicCards[i] != 0) {
 				preFlop = false;
 				break;
 			}
@@ -161,7 +161,7 @@ public class Statistics {
 			return bestStats;
 		}
 
-		Pair<double, double> stats = simulateOdds(holeCards, publicCards0, numOpponents);
+		Pair<double, double> stats = simulateOdds(holeCards, knownPublicCards, numOpponents);
 
 		oddsCache.Put(key, stats);
 
